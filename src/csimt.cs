@@ -1,0 +1,17 @@
+using UnityEngine;
+
+using DG.Tweening;
+
+
+
+public class csimt : MonoBehaviour
+{
+
+
+    public csimt()
+    {
+    }
+
+
+
+}
