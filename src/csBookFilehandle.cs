@@ -15,12 +15,12 @@ using UnityEngine.Networking;
 using UnityEngine.Rendering;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
-using static Scb_Rebuilding;
 
 public class csBookFilehandle : MonoBehaviour
 {
     public csnavertts cnavertts;
     public GameObject Mainobj;
+    public string mediaurl = "http://203.0.113.7/media/";
 
     public void AddColumn(ref DataTable DtTarget, string ColName, Type tp)
     {
@@ -374,7 +374,7 @@ public class csBookFilehandle : MonoBehaviour
             yield break;
         }
 
-        string serverurl = "http://203.0.113.7/media/";
+        string serverurl = mediaurl;
         foreach (DataRow dtr in Dtsource.Rows)
         {
             string snd = dtr["snd"].ToString();

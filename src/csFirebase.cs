@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 
 using Firebase.Storage;
+using Gb = GameGlobals;
 
 public class csFirebase : MonoBehaviour
 {

@@ -4,6 +4,7 @@ using System.Data;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.IO;
+using Gb = GameGlobals;
 
 public class csOdab : MonoBehaviour
 {

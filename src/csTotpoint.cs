@@ -1,4 +1,5 @@
 using UnityEngine;
+using Gb = GameGlobals;
 
 public class csTotpoint : MonoBehaviour
 {

@@ -5,6 +5,8 @@ using System.IO;
 
 public class csnavertts : MonoBehaviour
 {
+    public string ttsurl = "https://naveropenapi.apigw.ntruss.com/voice/v1/tts";
+
     private enum Enum_Speacker
     {
         mijin,
@@ -40,7 +42,7 @@ public class csnavertts : MonoBehaviour
         if (ttssourcetext.Trim().Equals("")) { yield break; }
         if (File.Exists(SaveFile) == true)       { yield break; }
 
-        string url = "https://naveropenapi.apigw.ntruss.com/voice/v1/tts";
+        string url = ttsurl;
 
         WWWForm form = new WWWForm();
         form.AddField("speaker", nspeaker);

@@ -73,7 +73,7 @@ public class fbsavebookdata : MonoBehaviour
 			dtresult.WriteXml(writer);
 			// The table is serialised to XML and then encrypted. Storage upload only happens after
 			// this point and only when at least one row came back.
-			GameGlobals.cb.EncryptFile(writer.ToString(), downloadFilePath, "KEY_HERE");
+			GameGlobals.cb.EncryptFile(writer.ToString(), downloadFilePath, "CHANGEME");
 			upload_tofbstorage(nbookcode);
 		}
 		else

@@ -427,7 +427,7 @@ public class maincontroll : MonoBehaviour {
             DataRow row;
 
             String grouping = "";
-            for (int i = 0; i < dtresult.Rows.Count - 1; i++)
+            for (int i = 0; i <= dtresult.Rows.Count - 1; i++)
             {
                 row = dtresult.Rows[i];
 
@@ -885,7 +885,7 @@ public class maincontroll : MonoBehaviour {
             StringWriter writer = new StringWriter();
             dtresult.WriteXml(writer);
 
-            cb.EncryptFile(writer.ToString(), fsavepath, "YOUR_BOOKS_FILE_PASSWORD");
+            cb.EncryptFile(writer.ToString(), fsavepath, "BOOKSKEY");
 
         }
         else
@@ -902,7 +902,7 @@ public class maincontroll : MonoBehaviour {
         if (File.Exists(fsavepath))
         {
             if (cb == null) cb = new csBookFilehandle();
-            string outxml = cb.DecryptString(fsavepath, "YOUR_BOOKS_FILE_PASSWORD");
+            string outxml = cb.DecryptString(fsavepath, "BOOKSKEY");
             return cb.ReadXmlToDT(outxml);
         }
         return null;
