@@ -149,6 +149,7 @@ public static class Commands
                 case Text t: value = t.text; break;
                 case TMP_Text t: value = t.text; break;
                 case InputField f: value = f.text; break;
+                case Toggle tg: value = tg.isOn ? "on" : "off"; break;
                 case LineChart lc: value = lc.StaticValues.Count + " values: " + string.Join(" ", lc.StaticValues); break;
                 case ValueDisplay vd: value = vd.Value.ToString(); break;
                 case CircularTimer ct: value = string.Format("{0:F1}/{1:F1}s{2}", ct.elapsed, ct.duration, ct.isRunning ? " running" : ""); break;
@@ -157,7 +158,7 @@ public static class Commands
             sb.AppendLine(Path(c.transform) + ": " + value.Replace("\r", "").Replace("\n", " | "));
         }
         foreach (GameObject go in Scenes.Tracked.Where(g => g != null))
-            sb.AppendLine("position " + go.name + ": " + go.transform.position);
+            sb.AppendLine("position " + go.name + ": " + go.transform.position + " rotation " + go.transform.localRotation);
         sb.AppendLine("panels: " + string.Join(", ", Scenes.Panels.Where(p => p != null && p.activeInHierarchy).Select(p => p.name)));
         return sb.ToString();
     }

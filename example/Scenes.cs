@@ -205,6 +205,8 @@ public static class Scenes
         qc.btExit = Add<Button>("btExit", qc.MainCanvas.transform);
         qc.btExit.onClick.AddListener(() => qc.loadSence("main"));
         Fill(qc);
+        qc.ChoiceLayer3.transform.position = new Vector3(300, -200, 0);
+        Tracked.Add(qc.m_card1.gameObject);
     }
 
     static void Samples()
