@@ -390,6 +390,10 @@ public class QDictation : MonoBehaviour
             strarr = strnew.Split(cc2, System.StringSplitOptions.RemoveEmptyEntries);
             strnew = String.Join("|", strarr);
         }
+        else if (strarr.Length > 0)
+        {
+            strarr = new string[] { strnew };
+        }
 
         //청크가 5개 이하이고 단어가 2~9개이면 단어 단위로 나눕니다.
         if (strarr.Length <= 5 && strarrcopy.Length < 10 && strarrcopy.Length > 1)

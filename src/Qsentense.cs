@@ -304,6 +304,10 @@ public class qsentense : MonoBehaviour
 			strarr = strnew.Split(cc2, System.StringSplitOptions.RemoveEmptyEntries);
 			strnew = String.Join("|", strarr);
 		}
+		else if (strarr.Length > 0)
+		{
+			strarr = new string[] { strnew };
+		}
 
 		if (strarr.Length == 0)
 		{
