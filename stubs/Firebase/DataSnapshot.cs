@@ -24,8 +24,6 @@ namespace Firebase.Database
 
         public object Value => DatabaseTree.Export(node, order);
 
-        public bool Exists => node != null;
-
         public long ChildrenCount => node is Dictionary<string, object> children ? children.Count : 0;
 
         public IEnumerable<DataSnapshot> Children

@@ -1,8 +1,6 @@
 // Stand-in for the Firebase Authentication SDK (Firebase.Auth): email sign-in accepts any address
 // with a password and hands back a user for that address.
 using System;
-using System.Security.Cryptography;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace Firebase.Auth
@@ -26,13 +24,8 @@ namespace Firebase.Auth
         internal FirebaseUser(string email)
         {
             Email = email;
-            // The same address always gives the same 28-character id, whatever its letter case.
-            byte[] hash = SHA256.HashData(Encoding.UTF8.GetBytes(email.ToLowerInvariant()));
-            UserId = Convert.ToHexString(hash).Substring(0, 28).ToLowerInvariant();
         }
 
         public string Email { get; }
-
-        public string UserId { get; }
     }
 }

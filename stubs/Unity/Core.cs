@@ -42,7 +42,6 @@ namespace UnityEngine
         public static T[] FindObjectsOfType<T>() where T : Object =>
             EngineHost.AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().ToArray();
 
-        public override string ToString() => name;
     }
 
     public class GameObject : Object
@@ -168,7 +167,6 @@ namespace UnityEngine
         [NonSerialized] internal bool awoken, started;
 
         public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine);
-        public void StopAllCoroutines() => EngineHost.StopCoroutines(this);
     }
 
     public class Transform : Component, IEnumerable
@@ -178,7 +176,7 @@ namespace UnityEngine
         [SerializeField] Vector3 m_LocalPosition;
         [SerializeField] Quaternion m_LocalRotation = Quaternion.identity;
 
-        public Transform parent { get => m_Parent; set => SetParent(value, true); }
+        public Transform parent => m_Parent;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
@@ -188,8 +186,6 @@ namespace UnityEngine
             get => m_Parent == null ? m_LocalPosition : m_Parent.position + m_LocalPosition;
             set => m_LocalPosition = m_Parent == null ? value : value - m_Parent.position;
         }
-
-        public void SetParent(Transform newParent) => SetParent(newParent, true);
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
@@ -203,8 +199,6 @@ namespace UnityEngine
             if (worldPositionStays) position = world;
             if (!was && gameObject.activeInHierarchy && !EngineHost.loading) EngineHost.Enable(gameObject);
         }
-
-        public int GetSiblingIndex() => m_Parent == null ? 0 : m_Parent.children.IndexOf(this);
 
         public void SetSiblingIndex(int index)
         {

@@ -163,11 +163,6 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (Coroutine c in coroutines.Where(c => c.owner == (object)owner)) c.done = true;
-        }
-
         static bool Serialized(FieldInfo f) =>
             !f.IsStatic && !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
 
@@ -243,7 +238,6 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         public bool isDone { get; internal set; }
-        public float progress => isDone ? 1f : 0f;
     }
 
     public sealed class Coroutine : YieldInstruction
@@ -313,7 +307,6 @@ namespace UnityEngine
     {
         static readonly object gate = new object();
         public static void Log(object message) { lock (gate) Console.WriteLine(message); }
-        public static void LogWarning(object message) => Log(message);
         public static void LogError(object message) => Log(message);
         public static void LogException(Exception exception) => Log(exception.GetType().FullName + ": " + exception.Message + "\n" + exception.StackTrace);
     }
@@ -331,7 +324,6 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) => values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
         public static string GetString(string key, string defaultValue = "") => values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
         public static void SetInt(string key, int value) => values[key] = value;
-        public static void SetString(string key, string value) => values[key] = value;
         public static void DeleteAll() => values.Clear();
     }
 

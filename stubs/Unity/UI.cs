@@ -13,8 +13,6 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         protected readonly List<Delegate> listeners = new List<Delegate>();
-        public void RemoveAllListeners() => listeners.Clear();
-        public int listenerCount => listeners.Count;
     }
 
     public class UnityEvent : UnityEventBase
@@ -39,7 +37,6 @@ namespace UnityEngine
 
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
         public bool isPlaying { get; private set; }
         public AudioClip lastOneShot { get; private set; }
 
@@ -64,7 +61,6 @@ namespace UnityEngine
 
     public class StateMachineBehaviour : ScriptableObject
     {
-        public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
         public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
     }
 
@@ -95,10 +91,6 @@ namespace UnityEngine
             if (behaviours.TryGetValue(left, out var exits))
                 foreach (StateMachineBehaviour b in exits.ToList())
                     try { b.OnStateExit(this, info, layer); } catch (Exception e) { Debug.LogException(e); }
-            info.shortNameHash = StringToHash(stateName);
-            if (behaviours.TryGetValue(stateName, out var enters))
-                foreach (StateMachineBehaviour b in enters.ToList())
-                    try { b.OnStateEnter(this, info, layer); } catch (Exception e) { Debug.LogException(e); }
         }
     }
 
@@ -112,13 +104,11 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public TextureFormat format { get; private set; }
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
         }
 
         /// <summary>Takes the size from PNG or JPEG data; data that is neither gives Unity's 8x8 error texture.</summary>
@@ -152,10 +142,9 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height) };
+            new Sprite { texture = texture, rect = rect };
     }
 }
 

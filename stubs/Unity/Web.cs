@@ -97,7 +97,6 @@ namespace UnityEngine.Networking
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public UnityWebRequestAsyncOperation Send() => SendWebRequest();
 
@@ -113,10 +112,9 @@ namespace UnityEngine.Networking
                 {
                     using (HttpResponseMessage r = await WWW.client.SendAsync(request))
                     {
-                        responseCode = (long)r.StatusCode;
                         downloadHandler.data = await r.Content.ReadAsByteArrayAsync();
                         isHttpError = !r.IsSuccessStatusCode;
-                        if (isHttpError) error = "HTTP/1.1 " + responseCode + " " + r.ReasonPhrase;
+                        if (isHttpError) error = "HTTP/1.1 " + (int)r.StatusCode + " " + r.ReasonPhrase;
                     }
                 }
                 catch (Exception e)
