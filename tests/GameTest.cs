@@ -38,13 +38,17 @@ public abstract class GameTest : IDisposable
     readonly TextWriter console = Console.Out;
     protected readonly StandInServer Server;
     protected readonly string Data;
+    static Dictionary<FieldInfo, object> Initial;
+
+    /// <summary>GameGlobals' starting values, read when the tests load, before any test changes them.</summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void KeepInitial() =>
+        Initial = typeof(GameGlobals).GetFields(BindingFlags.Static | BindingFlags.Public).ToDictionary(f => f, f => f.GetValue(null));
 
     protected GameTest(ServerFixture fixture)
     {
         Server = fixture.Server;
-        foreach (FieldInfo f in typeof(GameGlobals).GetFields(BindingFlags.Static | BindingFlags.Public))
-            f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-        typeof(GameGlobals).TypeInitializer.Invoke(null, null);
+        foreach (KeyValuePair<FieldInfo, object> f in Initial) f.Key.SetValue(null, f.Value);
         PlayerPrefs.DeleteAll();
         Data = Directory.CreateTempSubdirectory("game").FullName;
         Sql("qdb", File.ReadAllText(Path.Combine(Root, "example", "demo.sql")));
