@@ -170,6 +170,7 @@ public static class Scenes
         qc.cakr.holder = qc.holder;
         qc.cakr.nqcon = qc;
         qc.cakr.myPrefab = qc.myPrefab = Prefab<csAndroidKeyInput>("keypad");
+        qc.myPrefab.GetComponent<csAndroidKeyInput>().tb_score.text = "0";
         qc.cakr.tbdebugbox = Add<InputField>("tbdebugbox", canvas.transform);
 
         qc.WordHandler = Add<qword>("WordHandler", canvas.transform);

@@ -262,7 +262,7 @@ public class csOdab : MonoBehaviour
             postRecordset rs = new postRecordset((clsall.enum_Serveriplist.mssql), "imtmssql");
 
             string SqlMake = string.Format("Select * from odabjson Where userid= '{0}' and  bookcode = {1};", DbNT(Gb.mem_id).Replace("'", "''"),  BookCode);
-            StartCoroutine(rs.OpenSql(SqlMake, result2));
+            StartCoroutine(rs.OpenSql(SqlMake, result_ServerRead));
         }
 
     }

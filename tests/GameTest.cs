@@ -42,8 +42,12 @@ public abstract class GameTest : IDisposable
 
     /// <summary>GameGlobals' starting values, read when the tests load, before any test changes them.</summary>
     [System.Runtime.CompilerServices.ModuleInitializer]
-    internal static void KeepInitial() =>
+    internal static void KeepInitial()
+    {
         Initial = typeof(GameGlobals).GetFields(BindingFlags.Static | BindingFlags.Public).ToDictionary(f => f, f => f.GetValue(null));
+        // A test sleeps on a pool thread while the frames run; the SDK stand-ins' tasks need free ones.
+        ThreadPool.SetMinThreads(32, 32);
+    }
 
     protected GameTest(ServerFixture fixture)
     {

@@ -115,13 +115,15 @@ namespace Firebase.Database
         public Task SetValueAsync(object value)
         {
             var change = new KeyValuePair<string[], object>(Path, DatabaseTree.Normalize(value));
-            return Task.Run(() => Database.File.Write(new[] { change }));
+            Database.File.Write(new[] { change });
+            return Task.Run(() => { });
         }
 
         public Task SetRawJsonValueAsync(string json)
         {
             var change = new KeyValuePair<string[], object>(Path, DatabaseTree.FromJson(json));
-            return Task.Run(() => Database.File.Write(new[] { change }));
+            Database.File.Write(new[] { change });
+            return Task.Run(() => { });
         }
 
         /// <summary>Each key is a path below this reference ("/a/b/c"); all values are written in one change.</summary>
@@ -131,7 +133,8 @@ namespace Firebase.Database
             var changes = update
                 .Select(u => new KeyValuePair<string[], object>(Path.Concat(DatabaseTree.SplitPath(u.Key)).ToArray(), DatabaseTree.Normalize(u.Value)))
                 .ToList();
-            return Task.Run(() => Database.File.Write(changes));
+            Database.File.Write(changes);
+            return Task.Run(() => { });
         }
 
         /// <summary>Runs the handler on the current data under the database lock; Abort leaves the data as it was.</summary>
