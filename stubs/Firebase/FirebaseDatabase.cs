@@ -24,6 +24,20 @@ namespace Firebase.Database
 
         internal DatabaseFile File { get; }
 
+        readonly object orderGate = new object();
+        Task last = Task.CompletedTask;
+
+        /// <summary>Runs the work on a worker thread after every earlier call, so one client's reads and writes keep their order.</summary>
+        internal Task<T> InOrder<T>(Func<T> work)
+        {
+            lock (orderGate)
+            {
+                Task<T> next = last.ContinueWith(_ => work(), TaskScheduler.Default);
+                last = next;
+                return next;
+            }
+        }
+
         /// <summary>The database in FirebaseApp.StandInFolder; a new one when that folder has changed.</summary>
         public static FirebaseDatabase DefaultInstance
         {
@@ -70,7 +84,7 @@ namespace Firebase.Database
             return new Query(Database, Path, byValue, limit);
         }
 
-        public Task<DataSnapshot> GetValueAsync() => Task.Run(() => Snapshot(Database.File.Read(Path)));
+        public Task<DataSnapshot> GetValueAsync() => Database.InOrder(() => Snapshot(Database.File.Read(Path)));
 
         DataSnapshot Snapshot(object node)
         {
@@ -115,15 +129,13 @@ namespace Firebase.Database
         public Task SetValueAsync(object value)
         {
             var change = new KeyValuePair<string[], object>(Path, DatabaseTree.Normalize(value));
-            Database.File.Write(new[] { change });
-            return Task.Run(() => { });
+            return Database.InOrder(() => { Database.File.Write(new[] { change }); return true; });
         }
 
         public Task SetRawJsonValueAsync(string json)
         {
             var change = new KeyValuePair<string[], object>(Path, DatabaseTree.FromJson(json));
-            Database.File.Write(new[] { change });
-            return Task.Run(() => { });
+            return Database.InOrder(() => { Database.File.Write(new[] { change }); return true; });
         }
 
         /// <summary>Each key is a path below this reference ("/a/b/c"); all values are written in one change.</summary>
@@ -133,15 +145,14 @@ namespace Firebase.Database
             var changes = update
                 .Select(u => new KeyValuePair<string[], object>(Path.Concat(DatabaseTree.SplitPath(u.Key)).ToArray(), DatabaseTree.Normalize(u.Value)))
                 .ToList();
-            Database.File.Write(changes);
-            return Task.Run(() => { });
+            return Database.InOrder(() => { Database.File.Write(changes); return true; });
         }
 
         /// <summary>Runs the handler on the current data under the database lock; Abort leaves the data as it was.</summary>
         public Task<DataSnapshot> RunTransaction(Func<MutableData, TransactionResult> transaction)
         {
             if (transaction == null) throw new ArgumentNullException(nameof(transaction));
-            return Task.Run(() =>
+            return Database.InOrder(() =>
             {
                 object result = Database.File.Update(Path, current =>
                 {

@@ -232,7 +232,7 @@ namespace UnityEngine
         public abstract bool keepWaiting { get; }
         public object Current => null;
         public bool MoveNext() => keepWaiting;
-        public void Reset() { }
+        public void Reset() => throw new NotSupportedException();
     }
 
     public class AsyncOperation : YieldInstruction

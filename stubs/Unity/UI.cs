@@ -59,9 +59,9 @@ namespace UnityEngine
         public bool IsName(string name) => Animator.StringToHash(name) == shortNameHash;
     }
 
-    public class StateMachineBehaviour : ScriptableObject
+    public abstract class StateMachineBehaviour : ScriptableObject
     {
-        public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+        public abstract void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex);
     }
 
     public class Animator : Behaviour

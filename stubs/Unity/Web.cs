@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -19,6 +20,7 @@ namespace UnityEngine
     {
         internal static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
         readonly Task<(byte[] body, string error)> fetch;
+        readonly CancellationTokenSource abort = new CancellationTokenSource();
 
         public WWW(string url)
         {
@@ -28,14 +30,14 @@ namespace UnityEngine
                 string path = url.Substring("file://".Length);
                 fetch = Task.FromResult(File.Exists(path) ? (File.ReadAllBytes(path), (string)null) : (new byte[0], "Cannot read file " + path));
             }
-            else fetch = Fetch(url);
+            else fetch = Fetch(url, abort.Token);
         }
 
-        static async Task<(byte[], string)> Fetch(string url)
+        static async Task<(byte[], string)> Fetch(string url, CancellationToken token)
         {
             try
             {
-                using (HttpResponseMessage r = await client.GetAsync(url))
+                using (HttpResponseMessage r = await client.GetAsync(url, token))
                 {
                     byte[] body = await r.Content.ReadAsByteArrayAsync();
                     return (body, r.IsSuccessStatusCode ? null : (int)r.StatusCode + " " + r.ReasonPhrase);
@@ -62,7 +64,8 @@ namespace UnityEngine
         }
 
         public void LoadImageIntoTexture(Texture2D tex) => tex.LoadImage(bytes);
-        public void Dispose() { }
+        /// <summary>Aborts a download still running.</summary>
+        public void Dispose() => abort.Cancel();
     }
 }
 
