@@ -47,6 +47,10 @@ public class QuestionTests : GameTest
         notes.Rows.Add(double.Parse(word), 16.0, "2024-01-01", "");
         notes.Rows.Add(double.Parse(choice), 16.0, "2024-01-01", "");
         new MemoryFileSave().Save(Path.Combine(Data, "5-demo0900.odinf"), notes);
+        Sql("qdb", "UPDATE bookdata SET img = 'fruit.png', snd = 'lost.mp3' WHERE idx = " + choice);
+        byte[] png = { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 4, 0, 0, 0, 3, 8, 2 };
+        Directory.CreateDirectory(Path.Combine(Server.MediaDir, "5"));
+        File.WriteAllBytes(Path.Combine(Server.MediaDir, "5", "fruit.png"), png);
 
         Qcontroller qc = Open();
 
@@ -57,6 +61,9 @@ public class QuestionTests : GameTest
         Assert.Contains("챕터 네임= Chapter 01 개수 : 10", Log);
         string sound = Path.Combine(GameGlobals.bookmediaPath, word + ".mp3"), korean = Path.Combine(GameGlobals.bookmediaPath, "k" + word + ".mp3");
         Until(() => File.Exists(sound) && File.Exists(korean));
+        // the media server's image is downloaded; its 404 page for a missing sound is not kept
+        Assert.Equal(png, File.ReadAllBytes(Path.Combine(GameGlobals.bookmediaPath, "fruit.png")));
+        Assert.False(File.Exists(Path.Combine(GameGlobals.bookmediaPath, "lost.mp3")));
         Assert.True(new FileInfo(korean).Length > 0);
         string show = Show();
         Assert.Contains("holder/demo0900/tbmem_nickname: 홍길동", show);
