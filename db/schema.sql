@@ -45,18 +45,7 @@ CREATE TABLE IF NOT EXISTS imtstore.odabjson (
   editdate DATETIME
 );
 
-CREATE TABLE IF NOT EXISTS imtmssql.odabjson (
-  idx INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-  userid VARCHAR(50),
-  bookcode INT,
-  schootopid VARCHAR(50),
-  BookName VARCHAR(200),
-  odabdata LONGTEXT,
-  nameindex_save LONGTEXT,
-  studycnt INT DEFAULT 0,
-  regdate DATETIME,
-  editdate DATETIME
-);
+CREATE TABLE IF NOT EXISTS imtmssql.odabjson LIKE imtstore.odabjson;
 
 -- Study results: maincontroll.Save_Result, GetMonthResult.
 CREATE TABLE IF NOT EXISTS userstore.result (

@@ -95,7 +95,7 @@ public static class Commands
         GameObject go = GameObject.Find(words[0]);
         if (go == null) { Debug.Log("no active object " + words[0]); return; }
         List<string> args = words.Skip(2).ToList();
-        foreach (Component c in go.GetComponentsInChildren<Component>().Where(c => c.gameObject == go))
+        foreach (Component c in go.GetComponents<Component>())
             foreach (MethodInfo m in c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Where(m => m.Name == words[1]))
             {
                 ParameterInfo[] ps = m.GetParameters();

@@ -11,7 +11,6 @@ public class FlexibleMusicManager : MonoBehaviour
 
     public bool nowLoading;
     public bool isPlaying;
-    public string loadedFile = "";
     double lengthSeconds;
 
     void Awake()
@@ -31,7 +30,6 @@ public class FlexibleMusicManager : MonoBehaviour
                 seconds += (double)frame.SampleCount / frame.SampleRate;
         }
         lengthSeconds = seconds;
-        loadedFile = path;
         isPlaying = true;
         nowLoading = false;
     }

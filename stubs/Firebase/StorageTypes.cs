@@ -27,9 +27,10 @@ namespace Firebase.Storage
         }
     }
 
-    public sealed class UploadState
+    /// <summary>How far a transfer has come; UploadState and DownloadState report it.</summary>
+    public abstract class TransferState
     {
-        internal UploadState(long bytesTransferred, long totalByteCount)
+        protected TransferState(long bytesTransferred, long totalByteCount)
         {
             BytesTransferred = bytesTransferred;
             TotalByteCount = totalByteCount;
@@ -40,17 +41,14 @@ namespace Firebase.Storage
         public long TotalByteCount { get; }
     }
 
-    public sealed class DownloadState
+    public sealed class UploadState : TransferState
     {
-        internal DownloadState(long bytesTransferred, long totalByteCount)
-        {
-            BytesTransferred = bytesTransferred;
-            TotalByteCount = totalByteCount;
-        }
+        internal UploadState(long bytesTransferred, long totalByteCount) : base(bytesTransferred, totalByteCount) { }
+    }
 
-        public long BytesTransferred { get; }
-
-        public long TotalByteCount { get; }
+    public sealed class DownloadState : TransferState
+    {
+        internal DownloadState(long bytesTransferred, long totalByteCount) : base(bytesTransferred, totalByteCount) { }
     }
 
     /// <summary>Hands each progress report to the action given, on the thread doing the transfer.</summary>

@@ -27,14 +27,7 @@ namespace UnityEngine
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-
-        public static Object Instantiate(Object original)
-        {
-            GameObject source = original is Component c ? c.gameObject : (GameObject)original;
-            GameObject copy = GameObject.CloneTree(source);
-            return original is Component oc ? copy.components[source.components.IndexOf(oc)] : copy;
-        }
+        public static GameObject Instantiate(GameObject original) => GameObject.CloneTree(original);
 
         /// <summary>The object goes at the end of the frame.</summary>
         public static void Destroy(Object obj) => EngineHost.MarkDestroy(obj);
@@ -73,7 +66,6 @@ namespace UnityEngine
             bool was = activeInHierarchy;
             m_Active = value;
             if (!was && activeInHierarchy) EngineHost.Enable(this);
-            else if (was && !activeInHierarchy) EngineHost.Disable(this);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -106,6 +98,7 @@ namespace UnityEngine
             return default;
         }
 
+        public T[] GetComponents<T>() => components.OfType<T>().ToArray();
         public T[] GetComponentsInChildren<T>() => Subtree().SelectMany(g => g.components).OfType<T>().ToArray();
 
         internal IEnumerable<GameObject> Subtree()
@@ -157,10 +150,7 @@ namespace UnityEngine
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
     }
 
-    public class Behaviour : Component
-    {
-        public bool enabled = true;
-    }
+    public class Behaviour : Component { }
 
     public class MonoBehaviour : Behaviour
     {

@@ -69,12 +69,12 @@ namespace UnityEngine
                 .SelectMany(g => g.components).OfType<MonoBehaviour>().ToList();
             foreach (MonoBehaviour b in live)
             {
-                if (!b.enabled || b.started || b.destroyed || !b.gameObject.activeInHierarchy) continue;
+                if (b.started || b.destroyed || !b.gameObject.activeInHierarchy) continue;
                 b.started = true;
                 Message(b, "Start");
             }
             foreach (MonoBehaviour b in live)
-                if (b.enabled && !b.destroyed && b.gameObject.activeInHierarchy) Message(b, "Update");
+                if (!b.destroyed && b.gameObject.activeInHierarchy) Message(b, "Update");
             foreach (Coroutine c in coroutines.ToList()) c.Step();
             coroutines.RemoveAll(c => c.done);
             foreach (Object o in toDestroy.ToList()) DestroyNow(o);
@@ -119,13 +119,7 @@ namespace UnityEngine
         {
             if (!(c is MonoBehaviour b)) return;
             if (!b.awoken) { b.awoken = true; Message(b, "Awake"); }
-            if (b.enabled) Message(b, "OnEnable");
-        }
-
-        internal static void Disable(GameObject go)
-        {
-            foreach (GameObject g in go.Subtree().ToList())
-                foreach (MonoBehaviour b in g.components.OfType<MonoBehaviour>().ToList()) Message(b, "OnDisable");
+            Message(b, "OnEnable");
         }
 
         static readonly Dictionary<(Type, string), MethodInfo[]> methodCache = new Dictionary<(Type, string), MethodInfo[]>();

@@ -38,13 +38,7 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public bool isPlaying { get; private set; }
-        public AudioClip lastOneShot { get; private set; }
-
-        public void PlayOneShot(AudioClip oneShot)
-        {
-            lastOneShot = oneShot;
-            isPlaying = oneShot != null;
-        }
+        public void PlayOneShot(AudioClip oneShot) => isPlaying = oneShot != null;
     }
 
     public class ParticleSystem : Component
