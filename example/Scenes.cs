@@ -203,7 +203,7 @@ public static class Scenes
         qc.vdomain.AddComponent<VideoPlayer>();
         qc.imgmain = Panel("imgmain", qc.MainCanvas.transform, false);
         qc.loadingobj = Panel("loadingobj", canvas.transform, false);
-        qc.btExit = Add<Button>("btExit", qc.MainCanvas.transform);
+        qc.btExit = Add<Button>("btExit", canvas.transform);
         qc.btExit.onClick.AddListener(() => qc.loadSence("main"));
         Fill(qc);
         qc.ChoiceLayer3.transform.position = new Vector3(300, -200, 0);

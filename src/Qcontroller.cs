@@ -309,9 +309,8 @@ public class Qcontroller : MonoBehaviour
     {
         cakr.AllkeyBlock();
         CmStartTimer(15);
-        string OAns;
+        string OAns = "1";
         if (AllQuestionTable != null) OAns = AllQuestionTable.Rows[QuestionIndex]["Ans"].ToString();
-        OAns = "1";
         Dictionary<string, int> dic_selectcnt = new Dictionary<string, int>();
         string tempkeyBuffer;
         csAndroidKeyInput cki;
@@ -874,13 +873,13 @@ public class Qcontroller : MonoBehaviour
             return;
         }
 
-        QuestionIndex++;
         if (Qplaying)
         {
             CheckQ("정답을 입력하지 않았습니다.");
         }
         else
         {
+            QuestionIndex++;
             ShowQ();
         }
     }

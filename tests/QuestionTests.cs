@@ -166,10 +166,17 @@ public class QuestionTests : GameTest
     {
         Qcontroller qc = Open();
         Wait(16, 8);
-        Assert.Equal(1, qc.QuestionIndex);
+        // the timed-out question is the one marked wrong, with its own answer shown
+        Assert.Equal(0, qc.QuestionIndex);
         Assert.Contains("학생정답정답을 입력하지 않았습니다.", Log);
-        Assert.Contains("Qcontroller/tbstatus: 2/25", Show());
+        Assert.Equal("1", qc.AllQuestionTable.Rows[0]["X"].ToString());
+        Assert.Equal("apple\r\n사과\r\na fruit", qc.TvQmain.text);
         Assert.StartsWith("0/1(0%)", qc.ScoreText.text);
+        Wait(6, 8);
+        Assert.Equal(1, qc.QuestionIndex);
+        Assert.Contains("Qcontroller/tbstatus: 2/25", Show());
+        Assert.StartsWith("나는 빨간 사과가 있다", qc.TvQmain.text);
+        Assert.Equal("X", (string)Member("demo0900")["sans"]["0"]);
     }
 
     [Fact]
@@ -212,17 +219,20 @@ public class QuestionTests : GameTest
     public void ResultViewCountsTheKeypadChoices()
     {
         Qcontroller qc = Open();
-        Run("type testinput 1", "call keyreciever Rawinput demo1234:9", "call Qcontroller showresultview");
+        // the multiple-choice question, whose answer is 2
+        Run("call Qcontroller NextQ", "call Qcontroller NextQ");
+        Run("type testinput 1", "call keyreciever Rawinput demo1234:9", "click ChoiceButton2", "call Qcontroller showresultview");
         string show = Show();
         Assert.Contains("Resultview", show.Split('\n').Last(l => l.StartsWith("panels:")));
         Assert.Contains("result1/tbselectcnt: 1명", show);
         Assert.Contains("result1/tbselectpercent: 33%", show);
-        Assert.Contains("result2/tbselectcnt: 1명", show);
+        Assert.Contains("result2/tbselectcnt: 2명", show);
         Assert.Contains("result3/tbselectcnt: 0명", show);
         Assert.DoesNotContain("result5/", show);
-        Assert.True(Find<csresultitem>("result1").oimg.activeSelf);
-        Assert.True(Find<csresultitem>("result2").ximg.activeSelf);
-        Assert.Contains("holder/demo1670/tb_score: 1", show);
+        Assert.True(Find<csresultitem>("result2").oimg.activeSelf);
+        Assert.True(Find<csresultitem>("result1").ximg.activeSelf);
+        Assert.Contains("holder/demo1234/tb_score: 1", show);
+        Assert.Contains("holder/demo1670/tb_score: 0", show);
     }
 
     [Fact]
@@ -242,6 +252,12 @@ public class QuestionTests : GameTest
         Wait(0.5);
         Assert.Equal(100, (int)Member("demo0900")["per"]);
         Assert.Equal(1, (int)Member("demo0900")["repeatcnt"]);
+        // the report's way out loads main, which saves the result and sends the points
+        Run("click btExit");
+        Wait(1.5);
+        var saved = Sql("userstore", "SELECT OCnt, TCnt FROM result WHERE getpoint = 10 AND NameIndex = 'Chapter 01'");
+        Assert.Equal(new object[] { "1", "1" }, saved.Rows.Cast<DataRow>().Single().ItemArray);
+        Assert.Equal("1210", Sql("engcamp", "SELECT point FROM user WHERE id = 'demo0900'").Rows[0][0]);
     }
 
     [Fact]
