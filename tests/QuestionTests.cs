@@ -16,10 +16,10 @@ public class QuestionTests : GameTest
         return qc;
     }
 
-    /// <summary>Lets the frames run until the condition holds (at most the given seconds).</summary>
-    static void Until(Func<bool> done, double seconds = 8)
+    /// <summary>Lets the frames run until the condition holds (at most the given game seconds, run faster by speed).</summary>
+    static void Until(Func<bool> done, double seconds = 8, float speed = 1f)
     {
-        for (double t = 0; t < seconds && !done(); t += 0.1) Wait(0.1);
+        for (double t = 0; t < seconds && !done(); t += 0.1) Wait(0.1, speed);
         Assert.True(done());
     }
 
@@ -165,14 +165,14 @@ public class QuestionTests : GameTest
     public void AnswerTimerExpiryMovesOn()
     {
         Qcontroller qc = Open();
-        Wait(16, 8);
+        Until(() => !qc.Qplaying, 16, 8);
         // the timed-out question is the one marked wrong, with its own answer shown
         Assert.Equal(0, qc.QuestionIndex);
         Assert.Contains("학생정답정답을 입력하지 않았습니다.", Log);
         Assert.Equal("1", qc.AllQuestionTable.Rows[0]["X"].ToString());
         Assert.Equal("apple\r\n사과\r\na fruit", qc.TvQmain.text);
         Assert.StartsWith("0/1(0%)", qc.ScoreText.text);
-        Wait(6, 8);
+        Until(() => qc.Qplaying, 6, 8);
         Assert.Equal(1, qc.QuestionIndex);
         Assert.Contains("Qcontroller/tbstatus: 2/25", Show());
         Assert.StartsWith("나는 빨간 사과가 있다", qc.TvQmain.text);
