@@ -26,9 +26,8 @@ class resultline : MonoBehaviour
     {
         if (obj is resultline)
         {
-            // Compares the Name string against the other line's Getpt, so the argument is a boxed
-            // double rather than a name.
-            return (Name).CompareTo((obj as resultline).Getpt);
+            // Orders the lines by their points.
+            return (Getpt).CompareTo((obj as resultline).Getpt);
         }
         // Any argument that is not a resultline, including null, throws here.
         throw new System.ArgumentException("Object is not a User");
@@ -93,9 +92,9 @@ public class QDictation : MonoBehaviour
                 qdtr["isChecked"] = 1;
                 QuestionController.RemainCnt--;
 
-                // Integer division: with O=3 and stepcnt=4, 3/4 is 0, so the result is "O" only
-                // when O is at least stepcnt.
-                if ((Convert.ToInt16(qdtr["O"]) / Convert.ToInt16(qdtr["stepcnt"])) * 100 >= 80)
+                // "O" is sent when the row's rate, as showq shows it, is 80% or more: one wrong
+                // pick in 4 chunks gives 75% and "X".
+                if ((1 - Convert.ToDouble(qdtr["X"]) / Convert.ToInt16(qdtr["stepcnt"])) * 100 >= 80)
                 {
                     QuestionController.RealtimeDb.InputSans(GameGlobals.SchooTopID, GameGlobals.SClass, GameGlobals.nbookcode, GameGlobals.nNameIndex, GameGlobals.mem_id, QuestionController.QuestionIndex, "O");
                 }

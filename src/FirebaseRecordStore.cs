@@ -219,15 +219,14 @@ public class FirebaseRecordStore : MonoBehaviour {
 	}
 	public IEnumerator ReadResult_chapter(double nbookcode, string Classname, GameGlobals.resultout outfunc)
 	{
-		// The result goes through the shared GameGlobals.tempshot, so two overlapping calls can
-		// overwrite each other's snapshot.
-		GameGlobals.tempshot = null;
+		// Each call keeps its own snapshot, so overlapping calls do not overwrite each other's.
+		DataSnapshot outsn = null;
 		bool isprocessing = true;
 		mDatabaseRef.Child(GameGlobals.SchooTopID).Child(Classname).Child(nbookcode.ToString()).GetValueAsync().ContinueWith(task =>
 		{
 			if (!(task.IsFaulted) && task.IsCompleted)
 			{
-				GameGlobals.tempshot = task.Result;
+				outsn = task.Result;
 				isprocessing = false;
 			}
 			isprocessing = false;
@@ -236,7 +235,7 @@ public class FirebaseRecordStore : MonoBehaviour {
 		{
 			yield return new WaitForSeconds(0.2f);
 		}
-		outfunc(GameGlobals.tempshot);
+		outfunc(outsn);
 
 	}
 	public void InputSans(string SchooTopID, string SClassName, double bookcode, string ChapterName, string mem_id, int Qnum, string sans)
@@ -295,11 +294,10 @@ public class FirebaseRecordStore : MonoBehaviour {
 	{
 		// Get the root reference location of the database.
 		DatabaseReference reference = FirebaseDatabase.DefaultInstance.RootReference;
-		// The callback runs on a worker thread. IsCompleted is also true for faulted tasks, so
-		// callback(true) does not mean the update succeeded.
+		// The callback runs on a worker thread. It gets true only when the update succeeded.
 		reference.UpdateChildrenAsync(childUpdates).ContinueWith(task =>
 		{
-			callback(task.IsCompleted);
+			callback(task.IsCompleted && !task.IsCanceled && !task.IsFaulted);
 			Debug.Log(String.Format("OnClickUpdateChildren::IsCompleted:{0} IsCanceled:{1} IsFaulted:{2}", task.IsCompleted, task.IsCanceled, task.IsFaulted));
 		});
 	}

@@ -138,7 +138,7 @@ public class Qcontroller : MonoBehaviour
 
     private void mediaDn_ChapterDn(DataTable dtchapter)
     {
-        loadingobj.SetActive(true);
+        loadingobj.SetActive(dtchapter != null && dtchapter.Rows.Count > 0);
         if (dtchapter == null) return;
         if (dtchapter.Rows.Count == 0) return;
         _cb.cnavertts= NaverTts;
@@ -651,7 +651,7 @@ public class Qcontroller : MonoBehaviour
 
                 aa["SAns"] = StuAns;
                 // 여기서 정답인지 오답인지 판단해야 한다. 
-                if (m_nowAns.Contains(StuAns) && !StuAns.Trim().Equals(""))
+                if (m_nowAns.Equals(StuAns) && !StuAns.Trim().Equals(""))
                 {
                     Explode2();
                     GameGlobals.jumsu++;
@@ -930,9 +930,10 @@ public class Qcontroller : MonoBehaviour
             string ooidx = "";
             if (AllQuestionTable != null) ooidx = AllQuestionTable.Rows[QuestionIndex]["Ans"].ToString();
             int resultSS;
+            bool readpt = !ptRecieved; //모든 학생의 기록 점수를 한번에 읽는다
             foreach (var snapshot in outsnap.Children)
             {
-                if (!ptRecieved)
+                if (readpt)
                 {
                     ptRecieved = true;
                     tempstr = snapshot.Child("getpt").Value?.ToString();
@@ -1076,6 +1077,7 @@ public class Qcontroller : MonoBehaviour
         XmlTextReader OJreader = new XmlTextReader(new FileStream(string.Format("{0}/{1}", GameGlobals.RootPath, "qa.x"), FileMode.Open));
         OJreader.XmlResolver = null;
         ds.ReadXml(OJreader);
+        OJreader.Close();
         if (ds.Tables.Count > 0)
         {
             tb = ds.Tables[0];
@@ -1218,7 +1220,7 @@ public class Qcontroller : MonoBehaviour
 
         if (wordon)
         {
-            DataTable dtTemp = AllQuestionTable.Copy();
+            DataTable dtTemp = new DataView(AllQuestionTable, "Qtype = 0", "", DataViewRowState.CurrentRows).ToTable();
             //1단계
             foreach (DataRow ddd in dtTemp.Rows)
             {

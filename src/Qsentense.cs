@@ -54,9 +54,9 @@ public class qsentense : MonoBehaviour
 				qdtr["isChecked"] = 1;
                 QuestionController.RemainCnt--;
 
-				// Integer division means "O" is sent only when every chunk was answered without
-				// spare steps, for example 4/4.
-				if ((Convert.ToInt16(qdtr["O"]) / Convert.ToInt16(qdtr["stepcnt"])) * 100 >= 80)
+				// "O" is sent when the row's rate, as showq shows it, is 80% or more: one wrong pick
+				// in 3 chunks gives 67% and "X".
+				if ((1 - Convert.ToDouble(qdtr["X"]) / Convert.ToInt16(qdtr["stepcnt"])) * 100 >= 80)
 				{
 					QuestionController.RealtimeDb.InputSans(GameGlobals.SchooTopID, GameGlobals.SClass, GameGlobals.nbookcode, GameGlobals.nNameIndex, GameGlobals.mem_id, QuestionController.QuestionIndex, "O");
 				}
@@ -102,7 +102,7 @@ public class qsentense : MonoBehaviour
 
 		if (GameGlobals.playQcnt > 0)
 		{
-			// Integer operands truncate: 2 out of 3 shows 0%.
+			// jumsu and playQcnt are doubles: 2 out of 3 shows 66%.
 			GameGlobals.per = (int)(GameGlobals.jumsu / GameGlobals.playQcnt * 100);
 		}
 		QuestionController.ScoreText.text = GameGlobals.jumsu + "/" + GameGlobals.playQcnt + "(" + GameGlobals.per + "%)";

@@ -5,6 +5,7 @@ using UnityEngine;
 public class ShakeCamera : MonoBehaviour
 {
     private Vector3 originPos;
+    private int shaking; //진행 중인 흔들림 수
     [SerializeField]
     private float amout; //흔들림 세기
     [SerializeField]
@@ -12,7 +13,7 @@ public class ShakeCamera : MonoBehaviour
 
     public void ShakeStart()
     {
-        originPos = transform.localPosition;
+        if (shaking++ == 0) originPos = transform.localPosition; //흔들리는 중이면 원래 위치를 유지
         StartCoroutine(Shake(amout, duration)); //코루틴 함수 호출
     }
     public IEnumerator Shake(float _amount, float _duration)
@@ -26,5 +27,6 @@ public class ShakeCamera : MonoBehaviour
             yield return null;
         }
         transform.localPosition = originPos; //Camera 원래 위치 값으로 초기화
+        shaking--;
     }
 }

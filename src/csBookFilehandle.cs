@@ -97,7 +97,7 @@ public class csBookFilehandle : MonoBehaviour
 
     private void result_mem(DataTable dtresult)
     {
-        if (dtresult.Rows.Count > 0)
+        if (dtresult != null && dtresult.Rows.Count > 0)
         {
             GameGlobals.Dtmembers = dtresult;
             csBookFilehandle cBf = new csBookFilehandle();
@@ -110,7 +110,6 @@ public class csBookFilehandle : MonoBehaviour
         else
         {
             Debug.Log("데이터 로딩 실패 ");
-            Save_members();
             return;
         }
     }
@@ -214,7 +213,7 @@ public class csBookFilehandle : MonoBehaviour
 
         DES.IV = ASCIIEncoding.ASCII.GetBytes(sKey);
 
-        FileStream fsread = new FileStream(sInputFilename, FileMode.Open, FileAccess.Read);
+        using FileStream fsread = new FileStream(sInputFilename, FileMode.Open, FileAccess.Read);
         if (fsread.Length == 0)
         {
             fsread.Close();
@@ -371,6 +370,7 @@ public class csBookFilehandle : MonoBehaviour
         Debug.Log("다운로드 시작");
         if (Dtsource == null)
         {
+            Output_Result(false);
             yield break;
         }
 
@@ -412,7 +412,7 @@ public class csBookFilehandle : MonoBehaviour
                     using (WWW www = new WWW(http_request))
                     {
                         yield return www;
-                        if (www.bytes.Length != 1466 || www.text.Contains("404") == false)
+                        if (string.IsNullOrEmpty(www.error) && (www.bytes.Length != 1466 || www.text.Contains("404") == false))
                         {
                             File.WriteAllBytes(LocalPath, www.bytes);
                         }
@@ -488,7 +488,7 @@ public class csBookFilehandle : MonoBehaviour
                     using (WWW www = new WWW(http_request))
                     {
                         yield return www;
-                        if (www.bytes.Length != 1466 || www.text.Contains("404") == false)
+                        if (string.IsNullOrEmpty(www.error) && (www.bytes.Length != 1466 || www.text.Contains("404") == false))
                         {
                             File.WriteAllBytes(LocalPath, www.bytes);
                         }

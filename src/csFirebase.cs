@@ -32,6 +32,10 @@ public class csFirebase : MonoBehaviour
             {
                     Debug.Log("Upload finished.");
                 }
+                else
+                {
+                    Debug.Log("Upload failed: " + resultTask.Exception?.InnerException?.Message);
+                }
             });
     }
 
@@ -81,6 +85,10 @@ public class csFirebase : MonoBehaviour
 
                                             Output_Result.Invoke(true);
                                         }
+                                        else
+                                        {
+                                            Output_Result.Invoke(false);
+                                        }
                                     });
                 }
             }
@@ -93,6 +101,10 @@ public class csFirebase : MonoBehaviour
                     Gb.bookqxcc_FsNotexist = true;
                     Gb.bookqxcc_idx = Gb.nbookcode;
                     Output_Result.Invoke(false);            //파일이 없을 경우 임으로 강제 업로드 조건 부여하기
+                }
+                else
+                {
+                    Output_Result.Invoke(false);
                 }
             }
         });

@@ -29,7 +29,7 @@ public class csOdab : MonoBehaviour
 
     public int Reg_NameindexPer(string NameIndex, int per)
     {
-        DataRow[] ndr2 = Dt_NameIndex.Select(string.Format("nameindex = '{0}'", NameIndex));
+        DataRow[] ndr2 = Dt_NameIndex.Select(string.Format("nameindex = '{0}'", NameIndex.Replace("'", "''")));
         if (ndr2.Length > 0)
         {
             if (Convert.ToInt16(ndr2[0]["per"]) < per)
@@ -41,7 +41,7 @@ public class csOdab : MonoBehaviour
             
         }
 
-        return Convert.ToInt16(ndr2[0]["repeat"]);
+        return ndr2.Length > 0 ? Convert.ToInt16(ndr2[0]["repeat"]) : 0;
     }
 
     public string DbNT(object dbvalue, string ReuturnStr = "")
@@ -297,7 +297,6 @@ public class csOdab : MonoBehaviour
         {
             var nNameIndexMem = new MemoryFileSave();               //아규먼트에 텍스트 디비 아이디 기술
             nNameIndexMem.Load(sfile, ref Dt_NameIndex);
-            ExistWebData = true;
 
         } else
         {

@@ -32,7 +32,7 @@ public class csSqlMaker : MonoBehaviour
         string td = "";
         if (NDtr == null)
         {
-            td = NewValue.GetType().FullName.ToString();
+            td = (NewValue ?? DBNull.Value).GetType().FullName.ToString();
             td = td.Replace("System.", "");
             td = td.Replace("MySql.Data.Types.", "");
             ndata.ColumnType = td;
@@ -43,7 +43,7 @@ public class csSqlMaker : MonoBehaviour
             {
                 if (NDtr[ColumnName] == DBNull.Value)
                 {
-                    NDtr[ColumnName] = NewValue;
+                    //비어 있던 값은 비교하지 않고 아래에서 새 값을 넣는다
 
                 }
                 else if (NewValue == NDtr[ColumnName])
@@ -248,6 +248,9 @@ public class csSqlMaker : MonoBehaviour
                         }
                     }
                     break;
+                case "DBNull":
+                    sqlstr = "NULL";
+                    break;
                 case "MySqlDateTime":
                     Debug.Log("mysql dattime은 포기");
                     break;
@@ -263,7 +266,7 @@ public class csSqlMaker : MonoBehaviour
                     }
                     break;
                 default:
-                    sqlstr = (string)String.Format("{0}",  DbVal(NValue.Columnvalue));
+                    sqlstr = NValue.Columnvalue is IFormattable ? ((IFormattable)NValue.Columnvalue).ToString(null, System.Globalization.CultureInfo.InvariantCulture) : (string)String.Format("{0}",  DbVal(NValue.Columnvalue));
                     break;
             }
         }

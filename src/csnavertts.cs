@@ -67,6 +67,7 @@ public class csnavertts : MonoBehaviour
                 System.IO.File.WriteAllBytes(SaveFile, www.downloadHandler.data);
             }
         }
+        www.Dispose();
     }
 
 

@@ -15,8 +15,8 @@ public class fbsavebookdata : MonoBehaviour
 {
 	public GameObject mainObj;
 	/// <summary>
-	/// These fields are static, so every instance shares them. A second SaveBookQxcc before the
-	/// query returns changes which book result_qxcc writes.
+	/// These fields are static, so every instance shares them. result_qxcc is handed the book of
+	/// its own query, so a second SaveBookQxcc before the query returns does not change it.
 	/// </summary>
 	private static double nbookcode;
 	private static csFirebase cf;
@@ -55,9 +55,9 @@ public class fbsavebookdata : MonoBehaviour
 		// bookcode is inserted straight into the SQL text as its ToString form.
 		string sqy = string.Format("Select * from bookdata Where (bookcode= {0})", bookcode.ToString());
 		postRecordset PR = new postRecordset(clsall.enum_Serveriplist.s103, "qdb");
-		StartCoroutine(PR.OpenSql(sqy, result_qxcc));
+		StartCoroutine(PR.OpenSql(sqy, dt => result_qxcc(dt, bookcode)));
 	}
-	void result_qxcc(DataTable dtresult)
+	void result_qxcc(DataTable dtresult, double nbookcode)
 	{
 		if (GameGlobals.cb == null)
 			GameGlobals.cb = new csBookFilehandle();

@@ -329,6 +329,7 @@ public class maincontroll : MonoBehaviour {
 
         StartCoroutine(pbs.OpenSql(shotsql, (System.Data.DataTable dtresult) =>
         {
+            if (dtresult == null) return; //보내지 못한 포인트는 남겨둔다
             Debug.Log("포인트 보내기 완수");
             GameGlobals.mem_Point += GameGlobals.mem_Point_temp;
             GameGlobals.mem_Point_temp = 0;
@@ -511,7 +512,7 @@ public class maincontroll : MonoBehaviour {
     IEnumerator WaitingChapter()
     {
         int outcnt = 0;
-        while (!Bool_result_chaper||  outcnt > 20)
+        while (!Bool_result_chaper &&  outcnt <= 20)
         {
             outcnt++;
             yield return new WaitForSeconds(0.5f);
@@ -532,7 +533,7 @@ public class maincontroll : MonoBehaviour {
     {
      
         int outcnt = 0;
-        while (!GameGlobals.bookqxcc_FsNotexist || outcnt > 20)
+        while (!GameGlobals.bookqxcc_FsNotexist && outcnt <= 20)
         {
             outcnt++;
             yield return new WaitForSeconds(0.5f);
@@ -672,7 +673,7 @@ public class maincontroll : MonoBehaviour {
                         if (Convert.ToUInt16(resultchapter.Child("per").Value??0)>=80) tsc.backimg.color = new Color32(170, 25, 25, 150);
                     }
 
-                    writeval = string.Format("{0}:{1}% - {2}회 {3}pt", dickorname[resultchapter.Key.ToString()], resultchapter.Child("per").Value??0.ToString(), resultchapter.Child("repeatcnt").Value??0.ToString(), resultchapter.Child("getpt").Value ?? 0);
+                    writeval = string.Format("{0}:{1}% - {2}회 {3}pt", dickorname.GetValueOrDefault(resultchapter.Key.ToString(), resultchapter.Key.ToString()), resultchapter.Child("per").Value??0.ToString(), resultchapter.Child("repeatcnt").Value??0.ToString(), resultchapter.Child("getpt").Value ?? 0);
 
                     ll.Add(new linedata(Convert.ToDouble(resultchapter.Child("getpt").Value ?? 0), writeval));
 

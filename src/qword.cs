@@ -121,7 +121,7 @@ public class qword : MonoBehaviour
                     }
                     else
                     {
-                        if (nqc.imgmain.activeSelf) nqc.imgmain.SetActive(true);
+                        if (!nqc.imgmain.activeSelf) nqc.imgmain.SetActive(true);
                     }
                     nqc.PlaySnd(GameGlobals.bookmediaPath + "/" + dtr["snd"].ToString());
                     break;
@@ -159,7 +159,7 @@ public class qword : MonoBehaviour
                     ss3 = dr2["Ans"].ToString().Trim();
                     q_qcheck.BackText.text = ss2;
                     q_qcheck2.BackText.text = ss3;
-                    if (nqc.imgmain.activeSelf) nqc.imgmain.SetActive(true);
+                    if (!nqc.imgmain.activeSelf) nqc.imgmain.SetActive(true);
                     break;
                 case 3:
                     nqc.CurrentQuestion = dtr["Ans"].ToString();
@@ -205,7 +205,7 @@ public class qword : MonoBehaviour
                     }
                     else
                     {
-                        if (nqc.imgmain.activeSelf) nqc.imgmain.SetActive(true);
+                        if (!nqc.imgmain.activeSelf) nqc.imgmain.SetActive(true);
                     }
                     break;
             }

@@ -29,9 +29,9 @@ public class scrcard : MonoBehaviour
             Vector3 attractTarget;
             // Locked axes keep the card's current coordinate.
             attractTarget = VectorWithAxisMask(transform.position, target.transform.position);
-            // Within snapDistance the card jumps onto the target, so the Lerp does not creep
-            // toward it forever.
-            if (Vector3.SqrMagnitude(attractTarget - transform.position) < snapDistance * snapDistance)
+            // With snapEnable, within snapDistance the card jumps onto the target, so the Lerp
+            // does not creep toward it forever.
+            if (snapEnable && Vector3.SqrMagnitude(attractTarget - transform.position) < snapDistance * snapDistance)
             { transform.position = VectorWithAxisMask(transform.position, target.transform.position); }
             else
             {

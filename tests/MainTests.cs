@@ -7,7 +7,8 @@ public class MainTests : GameTest
     public MainTests(ServerFixture f) : base(f) { }
 
     const string ClassResults = "{\"demo\": {\"22\": {\"5\": {\"Chapter 01\": {"
-        + "\"demo0900\": {\"per\": 90, \"repeatcnt\": 2, \"getpt\": 40}, \"demo1234\": {\"per\": 60, \"repeatcnt\": 1, \"getpt\": 20}}}}}}";
+        + "\"demo0900\": {\"per\": 90, \"repeatcnt\": 2, \"getpt\": 40}, \"demo1234\": {\"per\": 60, \"repeatcnt\": 1, \"getpt\": 20}, "
+        + "\"demo7777\": {\"per\": 50, \"repeatcnt\": 1, \"getpt\": 10}}}}}}";
 
     string Storage(string path) => Path.Combine(Firebase.FirebaseApp.StandInFolder, "storage", "trainer-bucket.example", path);
 
@@ -43,6 +44,20 @@ public class MainTests : GameTest
         Assert.Equal(new object[] { "4", "1", "5", "90", "Demo Words" }, saved.Rows.Cast<System.Data.DataRow>().Single().ItemArray);
         Assert.Equal("1250", Sql("engcamp", "SELECT point FROM user WHERE id = 'demo0900'").Rows[0][0]);
         Assert.Contains("tbName: 홍길동(1,250pt)", Show());
+
+        // points the server did not take stay to be sent again
+        GameGlobals.mem_Point_temp = 30;
+        Run("call maincontroll ShotTotPoint \"update nosuchtable set point = 1\"");
+        Wait(0.5);
+        Assert.Equal(30, GameGlobals.mem_Point_temp);
+        Assert.Contains("tbName: 홍길동(1,250pt)", Show());
+
+        // a school with no members is asked once
+        Sql("imtmssql", "DELETE FROM _members_");
+        int failed = Regex.Matches(Log, "데이터 로딩 실패").Count;
+        Run("call maincontroll Save_members");
+        Wait(1);
+        Assert.Equal(failed + 1, Regex.Matches(Log, "데이터 로딩 실패").Count);
     }
 
     [Fact]
@@ -94,7 +109,8 @@ public class MainTests : GameTest
         Assert.Contains("Download finished.", Log);
         string show = Show();
         Assert.Contains("lb_SubChapter/Itmx_Chapter(Clone)/tbTitle: Chapter 01( 5 개)", show);
-        Assert.Contains("lb_SubChapter/Itmx_Chapter(Clone)/tbDesc: 정답률:90 | 1위 홍길동:90% - 2회 40pt | 2위 김민수:60% - 1회 20pt", show);
+        // a result of someone not in the member list shows by id
+        Assert.Contains("lb_SubChapter/Itmx_Chapter(Clone)/tbDesc: 정답률:90 | 1위 홍길동:90% - 2회 40pt | 2위 김민수:60% - 1회 20pt | 3위 demo7777:50% - 1회 10pt", show);
     }
 
     [Fact]

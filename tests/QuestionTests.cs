@@ -55,39 +55,52 @@ public class QuestionTests : GameTest
         Qcontroller qc = Open();
 
         Assert.True(qc.tb3cntinfo.gameObject.activeSelf);
-        // the word row and the multiple-choice row are kept, each in five steps
-        Assert.Equal(10, qc.AllQuestionTable.Rows.Count);
+        // the word row and the multiple-choice row are kept, the word row in five steps
+        Assert.Equal(6, qc.AllQuestionTable.Rows.Count);
         Assert.Equal(new[] { word, choice }, qc.AllQuestionTable.AsEnumerable().Select(r => r["idx"].ToString()).Distinct());
-        Assert.Contains("챕터 네임= Chapter 01 개수 : 10", Log);
+        Assert.Contains("챕터 네임= Chapter 01 개수 : 6", Log);
         string sound = Path.Combine(GameGlobals.bookmediaPath, word + ".mp3"), korean = Path.Combine(GameGlobals.bookmediaPath, "k" + word + ".mp3");
         Until(() => File.Exists(sound) && File.Exists(korean));
         // the media server's image is downloaded; its 404 page for a missing sound is not kept
         Assert.Equal(png, File.ReadAllBytes(Path.Combine(GameGlobals.bookmediaPath, "fruit.png")));
         Assert.False(File.Exists(Path.Combine(GameGlobals.bookmediaPath, "lost.mp3")));
         Assert.True(new FileInfo(korean).Length > 0);
+        // a download that fails leaves no file, so the next start tries again
+        var more = new System.Data.DataTable();
+        foreach (string c in new[] { "idx", "Qtype", "Que", "Ans", "snd", "img" }) more.Columns.Add(c);
+        more.Rows.Add(99, 2, "q", "1", "", "more.png");
+        var cb = qc.GetComponentInParent<csBookFilehandle>();
+        cb.mediaurl = "http://127.0.0.1:1/media/";
+        bool done = false;
+        qc.StartCoroutine(cb.mediaDn(5, more, ok => done = true));
+        Until(() => done);
+        Assert.False(File.Exists(Path.Combine(GameGlobals.bookmediaPath, "more.png")));
         string show = Show();
         Assert.Contains("holder/demo0900/tbmem_nickname: 홍길동", show);
         Assert.Contains("holder/demo1234/tbmem_nickname: 김민수", show);
         Assert.Contains("holder/demo1670/tbmem_nickname: 이영희", show);
         Assert.Contains("Qcontroller/TvQmain: apple", show);
-        Assert.Contains("Qcontroller/tbstatus: 1/10(남은문제:10)", show);
+        Assert.Contains("Qcontroller/tbstatus: 1/6(남은문제:6)", show);
     }
 
     [Fact]
     public void WordModeAsksTheWordInFiveSteps()
     {
         Qcontroller qc = Open();
-        Assert.Equal(25, qc.AllQuestionTable.Rows.Count);
+        // only the word row is repeated for steps 1 to 4
+        Assert.Equal(9, qc.AllQuestionTable.Rows.Count);
         string[] prompts = { "apple", "사과", "사과", "", "사과" };
         for (int step = 0; step < 5; step++)
         {
             Assert.Equal(prompts[step], qc.TvQmain.text);
+            // the main image shows for the word, picture and video steps
+            Assert.Equal(step % 2 == 0, qc.imgmain.activeSelf);
             scrcard right = qc.m_nowAns == "1" ? qc.m_card1 : qc.m_card2;
             Assert.Equal(step == 0 ? "사과" : "apple", right.frontText.text);
             Answer(qc, true);
             Assert.True(qc.CorrectImage.activeSelf);
             Assert.StartsWith($"{step + 1}/{step + 1}(100%) {10 * (step + 1)}pt", qc.ScoreText.text);
-            for (int i = 0; i < 5; i++) Run("call Qcontroller NextQ");
+            for (int i = 0; i < (step == 0 ? 5 : 1); i++) Run("call Qcontroller NextQ");
         }
     }
 
@@ -108,7 +121,8 @@ public class QuestionTests : GameTest
         Assert.Contains("have: 가지다", qc.TvQmain.text);
         Assert.Equal("정답률:67%", qc.m_card2.BackText.text);
         Wait(0.5);
-        Assert.Equal("O", (string)Member("demo0900")["sans"]["1"]);
+        // one wrong pick in three chunks is below 80%
+        Assert.Equal("X", (string)Member("demo0900")["sans"]["1"]);
     }
 
     [Fact]
@@ -150,6 +164,12 @@ public class QuestionTests : GameTest
     {
         Qcontroller qc = Open();
         for (int i = 0; i < 4; i++) Run("call Qcontroller NextQ");
+        Run("type inputStuAns ca");
+        Assert.True(qc.WrongImage.activeSelf);
+        Assert.StartsWith("0/1(0%) -30pt", qc.ScoreText.text);
+
+        qc = Open();
+        for (int i = 0; i < 4; i++) Run("call Qcontroller NextQ");
         Assert.Equal("Type the word for 고양이", qc.TvQmain.text);
         Run("type inputStuAns cat");
         Assert.True(qc.CorrectImage.activeSelf);
@@ -157,7 +177,7 @@ public class QuestionTests : GameTest
         Assert.StartsWith("1/1(100%) 10pt", qc.ScoreText.text);
         Run("type inputStuAns ");
         Assert.Contains("Main Input Empty", Log);
-        Assert.Equal("6/25(남은문제:24)", qc.tbstatus.text);
+        Assert.Equal("6/9(남은문제:8)", qc.tbstatus.text);
         Assert.Equal("사과", qc.TvQmain.text);
     }
 
@@ -174,7 +194,7 @@ public class QuestionTests : GameTest
         Assert.StartsWith("0/1(0%)", qc.ScoreText.text);
         Until(() => qc.Qplaying, 6, 8);
         Assert.Equal(1, qc.QuestionIndex);
-        Assert.Contains("Qcontroller/tbstatus: 2/25", Show());
+        Assert.Contains("Qcontroller/tbstatus: 2/9", Show());
         Assert.StartsWith("나는 빨간 사과가 있다", qc.TvQmain.text);
         Assert.Equal("X", (string)Member("demo0900")["sans"]["0"]);
     }
@@ -216,6 +236,21 @@ public class QuestionTests : GameTest
     }
 
     [Fact]
+    public void RecordedPointsOfEveryStudentAreReadWithTheAnswers()
+    {
+        Qcontroller qc = Open();
+        // two classmates' devices record their points after the chapter opened
+        qc.RealtimeDb.InputGetPoint("demo", "22", 5, "Chapter 01", "demo1234", 40);
+        qc.RealtimeDb.InputGetPoint("demo", "22", 5, "Chapter 01", "demo1670", 20);
+        Wait(0.3);
+        Answer(qc, true);
+        Wait(0.6);
+        string show = Show();
+        Assert.Contains("holder/demo1234/tb_getpt: 40pt", show);
+        Assert.Contains("holder/demo1670/tb_getpt: 20pt", show);
+    }
+
+    [Fact]
     public void ResultViewCountsTheKeypadChoices()
     {
         Qcontroller qc = Open();
@@ -241,7 +276,7 @@ public class QuestionTests : GameTest
         Qcontroller qc = Open();
         Answer(qc, true);
         Run("call Qcontroller PreQ");
-        Assert.Equal(24, qc.QuestionIndex);
+        Assert.Equal(8, qc.QuestionIndex);
         Wait(16, 8);
         string show = Show();
         Assert.Contains("StatusPanel", show.Split('\n').Last(l => l.StartsWith("panels:")));
@@ -266,14 +301,14 @@ public class QuestionTests : GameTest
         Qcontroller qc = Open();
         Answer(qc, true);
         Run("call Qcontroller NextQ");
-        Assert.Equal("2/25(남은문제:24)", qc.tbstatus.text);
+        Assert.Equal("2/9(남은문제:8)", qc.tbstatus.text);
         Run("call Qcontroller PreQ");
         Assert.Equal("apple\r\n사과\r\na fruit", qc.TvQmain.text);
         Assert.True(qc.CorrectImage.activeSelf);
         Run("call Qcontroller PreQ");
-        Assert.Equal("25/25(남은문제:24)", qc.tbstatus.text);
+        Assert.Equal("9/9(남은문제:8)", qc.tbstatus.text);
         Run("call Qcontroller NextQ");
-        Assert.Equal("1/25(남은문제:24)", qc.tbstatus.text);
+        Assert.Equal("1/9(남은문제:8)", qc.tbstatus.text);
     }
 
     [Fact]
@@ -295,6 +330,9 @@ public class QuestionTests : GameTest
     {
         Qcontroller qc = Open();
         Answer(qc, false);
+        // the notes were saved locally once, as leaving does, and read again, as opening the book does
+        GameGlobals.co.SaveOdab_Local(5);
+        GameGlobals.co.ReadOdab(5);
         DataTable notes = GameGlobals.co.Dt_OdabAll;
         GameGlobals.co.ServerSaveOdab(5, ref notes);
         qc.ShotPoint(qc.GetSql_memPoint("demo0900", 10, 5));
@@ -322,6 +360,8 @@ public class QuestionTests : GameTest
         Assert.True(qc.expo.isPlaying);
         Wait(0.05);
         Assert.False(cam.localPosition == origin);
+        // a second shake while the first runs still ends where the camera rests
+        qc.shakecamera1.ShakeStart();
         Wait(1);
         Assert.True(cam.localPosition == origin);
         Assert.True(Quaternion.Angle(qc.m_card1.transform.localRotation, Quaternion.Euler(180, 0, 180)) < 1f);

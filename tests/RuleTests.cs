@@ -16,7 +16,8 @@ public class RuleTests
     [Fact]
     public void SqlMakerQuotesAndFormatsValuesAndClearsItsList()
     {
-        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        // numbers are written the same on a system whose decimal mark is a comma
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         var m = new csSqlMaker("member");
         m.SetItem("name", "O'Brien");
         m.SetItem("regdate", "NOW()");
@@ -26,11 +27,13 @@ public class RuleTests
         m.SetItem("no", false);
         m.SetItem("cnt", 7);
         m.SetItem("rate", 2.5);
+        m.SetItem("big", 12345678901234567L);
+        m.SetItem("memo", null);
         m.SetItem("gone", "x");
         m.RemoveItem("gone");
         m.SetItem("cnt", 8);
-        Assert.Equal("Insert into member (name, regdate, born, edit, ok, no, rate, cnt) VALUES "
-            + "('O''Brien', now(), CAST('2024-03-05 14:07:09' AS datetime), now(), 1, 0, 2.5, 8);", m.Get_InsertSql());
+        Assert.Equal("Insert into member (name, regdate, born, edit, ok, no, rate, big, memo, cnt) VALUES "
+            + "('O''Brien', now(), CAST('2024-03-05 14:07:09' AS datetime), now(), 1, 0, 2.5, 12345678901234567, NULL, 8);", m.Get_InsertSql());
         Assert.Equal("", m.Get_InsertSql());
 
         var u = new csSqlMaker("member", "id = 'a'");
@@ -40,6 +43,17 @@ public class RuleTests
         Assert.Equal("Update member Set name = 'it''s', pt = 3 Where (id = 'a');", u.Get_UpdateSql());
         u.SetItem("pt", 4);
         Assert.Equal("", u.Get_UpdateSql());
+
+        // a row's NULL Boolean or DateTime cell takes the new value into the SQL
+        var t = new DataTable();
+        t.Columns.Add("ok", typeof(bool));
+        t.Columns.Add("born", typeof(DateTime));
+        DataRow r = t.Rows.Add(DBNull.Value, DBNull.Value);
+        var withRow = new csSqlMaker("member", "id = 'a'", r);
+        withRow.SetItem("ok", true);
+        withRow.SetItem("born", new DateTime(2024, 3, 5, 14, 7, 9));
+        Assert.Equal("Update member Set ok = 1, born = CAST('2024-03-05 14:07:09' AS datetime) Where (id = 'a');", withRow.Get_UpdateSql());
+        Assert.Equal(true, r["ok"]);
 
         var noWhere = new csSqlMaker("member");
         noWhere.SetItem("pt", 1);
@@ -154,6 +168,9 @@ public class RuleTests
         d.Rows.Add(7, -2);
         Assert.Equal(new Dictionary<double, double> { [5] = 3 }, co.outdic(d));
 
+        co.Dt_NameIndex.Rows.Add("Kid's", 0, 0);
+        Assert.Equal(1, co.Reg_NameindexPer("Kid's", 70));
+        Assert.Equal(0, co.Reg_NameindexPer("Chapter 09", 70));
         Assert.Equal(1, co.Reg_NameindexPer("Chapter 02", 60));
         Assert.Equal(2, co.Reg_NameindexPer("Chapter 02", 40));
         DataRow ch2 = co.Dt_NameIndex.Select("NameIndex = 'Chapter 02'")[0];
