@@ -317,7 +317,7 @@ public class Qcontroller : MonoBehaviour
         foreach (var obj in cakr.dickb_cs)
         {
             cki = obj.Value;
-            tempkeyBuffer = cki.keyBuffer.ToString();
+            tempkeyBuffer = cki.keyBuffer;
             if (!dic_selectcnt.ContainsKey(tempkeyBuffer))
             {
                 dic_selectcnt.Add(tempkeyBuffer, 1);

@@ -173,7 +173,7 @@ public class csAndroidKeyReciever : MonoBehaviour
         {
             OutputGo = Instantiate(myPrefab);
             OutputGo.transform.SetParent(holder.transform, false);
-            OutputGo.name = devicecode.ToString();
+            OutputGo.name = devicecode;
             dickb.Add(devicecode, OutputGo);
             dickb_cs.Add(devicecode, OutputGo.GetComponent<csAndroidKeyInput>());
         }

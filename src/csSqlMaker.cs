@@ -32,7 +32,7 @@ public class csSqlMaker : MonoBehaviour
         string td = "";
         if (NDtr == null)
         {
-            td = (NewValue ?? DBNull.Value).GetType().FullName.ToString();
+            td = (NewValue ?? DBNull.Value).GetType().FullName;
             td = td.Replace("System.", "");
             td = td.Replace("MySql.Data.Types.", "");
             ndata.ColumnType = td;
@@ -53,7 +53,7 @@ public class csSqlMaker : MonoBehaviour
 
             }
 
-            td = NDtr.Table.Columns[ColumnName].DataType.Name.ToString();
+            td = NDtr.Table.Columns[ColumnName].DataType.Name;
             td = td.Replace("System.", "");
             td = td.Replace("MySql.Data.Types.", "");
             ndata.ColumnType = td;
@@ -223,13 +223,13 @@ public class csSqlMaker : MonoBehaviour
         string sqlstr = "";
         if (NValue.ColumnType != "")
         {
-            switch ((string)NValue.ColumnType)
+            switch (NValue.ColumnType)
             {
                 case "String":
-                    sqlstr = (string)String.Format("'{0}'", DbNT(NValue.Columnvalue, "").Replace("'", "''"));
+                    sqlstr = String.Format("'{0}'", DbNT(NValue.Columnvalue, "").Replace("'", "''"));
                     if (DbNT(NValue.Columnvalue, "").Replace("'", "''").ToLower() == "now()")
                     {
-                        sqlstr = (string)String.Format("{0}", "now()");
+                        sqlstr = "now()";
                     }
                     break;
                 case "DateTime":
@@ -240,11 +240,11 @@ public class csSqlMaker : MonoBehaviour
                     else
                     {
                         DateTime wstimedate = (DateTime)NValue.Columnvalue;
-                        sqlstr = (string)((String.Format("CAST('{0}' AS datetime)", wstimedate.ToString("yyyy-MM-dd") + " " + wstimedate.ToString("HH:mm:ss"))));
+                        sqlstr = String.Format("CAST('{0}' AS datetime)", wstimedate.ToString("yyyy-MM-dd") + " " + wstimedate.ToString("HH:mm:ss"));
                         DateTime datezerotime = DateTime.Parse("1900-01-01");
                         if (wstimedate.ToString("yyyy-MM-dd") == datezerotime.ToString("yyyy-MM-dd"))
                         {
-                            sqlstr = (string)String.Format("{0}", "now()");
+                            sqlstr = "now()";
                         }
                     }
                     break;
@@ -258,15 +258,15 @@ public class csSqlMaker : MonoBehaviour
                     sqlstr = "";
                     if ((bool)NValue.Columnvalue == true)
                     {
-                        sqlstr = (string)String.Format("{0}", 1);
+                        sqlstr = "1";
                     }
                     else
                     {
-                        sqlstr = (string)String.Format("{0}", 0);
+                        sqlstr = "0";
                     }
                     break;
                 default:
-                    sqlstr = NValue.Columnvalue is IFormattable ? ((IFormattable)NValue.Columnvalue).ToString(null, System.Globalization.CultureInfo.InvariantCulture) : (string)String.Format("{0}",  DbVal(NValue.Columnvalue));
+                    sqlstr = NValue.Columnvalue is IFormattable ? ((IFormattable)NValue.Columnvalue).ToString(null, System.Globalization.CultureInfo.InvariantCulture) : String.Format("{0}",  DbVal(NValue.Columnvalue));
                     break;
             }
         }

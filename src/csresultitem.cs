@@ -28,7 +28,7 @@ public class csresultitem : MonoBehaviour
             nstucnt = selectStu;
         }
         // Example: 7 of 28 students gives 25, printed with no decimals as "25%".
-        double percent = nstucnt == 0 ? 0 : ((double)selectStu / nstucnt) * 100;
+        double percent = nstucnt == 0 ? 0 : (selectStu / nstucnt) * 100;
         this.tbselectpercent.text = string.Format("{0:f0}", percent) + "%";
     }
 

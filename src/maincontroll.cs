@@ -92,7 +92,7 @@ public class maincontroll : MonoBehaviour {
                     for (int i = 0; i < dtresult.Rows.Count; i++)
                     {
                         DataRow row = dtresult.Rows[i];
-                        d[row["cdate"].ToString()] = Convert.ToSingle(row["o"] ?? "0".ToString());
+                        d[row["cdate"].ToString()] = Convert.ToSingle(row["o"] ?? "0");
                     }
 
                     dd = System.DateTime.Now.AddDays(-30);
@@ -176,7 +176,7 @@ public class maincontroll : MonoBehaviour {
     void addroom(string BigTitle, string Desc, string Roomkey)
     {
         if (BigTitle.Equals("")) return;
-        GameObject Item_Tx = Instantiate(Itmx_room) as GameObject;
+        GameObject Item_Tx = Instantiate(Itmx_room);
         csroomitem ns = Item_Tx.GetComponent<csroomitem>();
         ns.SetTitle(BigTitle);
         ns.Setdesc(Desc);
@@ -673,7 +673,7 @@ public class maincontroll : MonoBehaviour {
                         if (Convert.ToUInt16(resultchapter.Child("per").Value??0)>=80) tsc.backimg.color = new Color32(170, 25, 25, 150);
                     }
 
-                    writeval = string.Format("{0}:{1}% - {2}회 {3}pt", dickorname.GetValueOrDefault(resultchapter.Key.ToString(), resultchapter.Key.ToString()), resultchapter.Child("per").Value??0.ToString(), resultchapter.Child("repeatcnt").Value??0.ToString(), resultchapter.Child("getpt").Value ?? 0);
+                    writeval = string.Format("{0}:{1}% - {2}회 {3}pt", dickorname.GetValueOrDefault(resultchapter.Key, resultchapter.Key), resultchapter.Child("per").Value??"0", resultchapter.Child("repeatcnt").Value??"0", resultchapter.Child("getpt").Value ?? 0);
 
                     ll.Add(new linedata(Convert.ToDouble(resultchapter.Child("getpt").Value ?? 0), writeval));
 
@@ -771,7 +771,7 @@ public class maincontroll : MonoBehaviour {
     void addBookBt(string BigTitle, string Desc, double bookcode)
     {
         if (BigTitle.Equals("")) return;
-        GameObject Item_Tx = Instantiate(Itmx_vb) as GameObject;
+        GameObject Item_Tx = Instantiate(Itmx_vb);
         VerticalButtonScr ns = Item_Tx.GetComponent<VerticalButtonScr>();
         ns.vb_tbTitle.text = BigTitle;
         ns.vb_tbDesc.text = Desc;
@@ -789,7 +789,7 @@ public class maincontroll : MonoBehaviour {
     void addVerticalBT(string BigTitle, string Desc, DataRow srow)
     {
         if (BigTitle.Equals("")) return;
-        GameObject Item_Tx = Instantiate(Itmx_vb) as GameObject;
+        GameObject Item_Tx = Instantiate(Itmx_vb);
         VerticalButtonScr ns = Item_Tx.GetComponent<VerticalButtonScr>();
         ns.vb_tbTitle.text = BigTitle;
         ns.vb_tbDesc.text = Desc;
@@ -807,7 +807,7 @@ public class maincontroll : MonoBehaviour {
         {
             if (GameGlobals.nSPlan["bookcode"].ToString().Equals(""))
             {
-                GameGlobals.nSPlan["bookcode"] = GameGlobals.nSPlan["BookTimelen"] ?? "0".ToString();
+                GameGlobals.nSPlan["bookcode"] = GameGlobals.nSPlan["BookTimelen"] ?? "0";
             }
 
             if (GameGlobals.nSPlan["bookcode"].ToString().Equals("")) GameGlobals.nSPlan["bookcode"] = "0";
@@ -831,7 +831,7 @@ public class maincontroll : MonoBehaviour {
     void addChapterItem(string BigTitle, string Desc, string NameIndex, int repeat, int per)
     {
         if (BigTitle.Equals("")) return;
-        GameObject Item_Tx = Instantiate(Itmx_Chapter) as GameObject;
+        GameObject Item_Tx = Instantiate(Itmx_Chapter);
         chaperitemScr nctscr = Item_Tx.GetComponent<chaperitemScr>();
         nctscr.tbTitle.text = BigTitle;
         nctscr.tbDesc.text = Desc;
@@ -912,7 +912,7 @@ public class maincontroll : MonoBehaviour {
     void addBookBt_toBooklist(Transform targetobj,string BigTitle, string Desc, double bookcode, Sprite sp)
     {
         if (BigTitle.Equals("")) return;
-        GameObject Item_Tx = Instantiate(Itmx_vb) as GameObject;
+        GameObject Item_Tx = Instantiate(Itmx_vb);
         VerticalButtonScr ns = Item_Tx.GetComponent<VerticalButtonScr>();
         ns.vb_tbTitle.text = BigTitle;
         ns.vb_tbDesc.text = Desc;
