@@ -26,10 +26,7 @@ public class FirebaseRecordStore : MonoBehaviour {
 		auth.SignInWithEmailAndPasswordAsync("user@mail.example", "USER_PASSWORD").ContinueWith(task =>
 		{
 			if (task.IsCompleted && !task.IsCanceled && !task.IsFaulted)
-			{
-				var newuser = task.Result;
 				Debug.Log("로그인 성공");
-			}
 			else
 				Debug.Log("로그인 실패");
 		});

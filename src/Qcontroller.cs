@@ -429,18 +429,6 @@ public class Qcontroller : MonoBehaviour
         DataRow aa = AllQuestionTable.Rows[QuestionIndex];
         CurrentQuestion = aa["Que"].ToString();
         m_nowAns = aa["Ans"].ToString().Trim();
-        int tempintAns = 1;
-        if (aa["Ans"].ToString().Length == 1)
-        {
-            if (!int.TryParse(m_nowAns, out tempintAns))
-            {
-                tempintAns = 1;
-            }
-        }
-        else
-        {
-            tempintAns = 1;
-        }
 
         switch (Convert.ToInt16(aa["Qtype"]))
         {
@@ -1065,14 +1053,13 @@ public class Qcontroller : MonoBehaviour
         if (TotalTimeing_On)
         {
             GameGlobals.TotalTime += Time.deltaTime;
-            var intTime = TimeSpan.FromSeconds(GameGlobals.TotalTime);
             tbtotaltime.text = string.Format("{0:00}:{1:00}", Math.Truncate(GameGlobals.TotalTime / 60), Math.Truncate(GameGlobals.TotalTime % 60));
         }
     }
 
     private void TextRead()
     {
-        DataTable tb = new DataTable();
+        DataTable tb;
         DataSet ds = new DataSet();
         XmlTextReader OJreader = new XmlTextReader(new FileStream(string.Format("{0}/{1}", GameGlobals.RootPath, "qa.x"), FileMode.Open));
         OJreader.XmlResolver = null;

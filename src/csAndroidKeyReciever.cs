@@ -156,8 +156,7 @@ public class csAndroidKeyReciever : MonoBehaviour
 
     public IEnumerator AddHolderItem()
     {
-        GameObject instantiated;
-        instantiated = Instantiate(myPrefab);
+        GameObject instantiated = Instantiate(myPrefab);
         instantiated.transform.SetParent(holder.transform, false);
         yield break;
     }
@@ -186,9 +185,8 @@ public class csAndroidKeyReciever : MonoBehaviour
         if (rawkeystr.Contains(":"))
         {
             string[] rawkey_split = rawkeystr.Split(new string[] { ":" }, StringSplitOptions.None);
-            string deviceid = "";
-            double inputkey = 0;
-            deviceid = rawkey_split[0];
+            string deviceid = rawkey_split[0];
+            double inputkey;
             if (double.TryParse(rawkey_split[1], out inputkey) == false)
             {
                 inputkey = 0;

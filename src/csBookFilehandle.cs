@@ -73,7 +73,6 @@ public class csBookFilehandle : MonoBehaviour
 
     public DataTable LoadDTmembers()
     {
-        DataTable dt = new DataTable();
         string xccpath = string.Format("{0}/mems-{1}.qxcc", GameGlobals.RootPath, GameGlobals.SchooTopID);
         if (File.Exists(xccpath))
         {
@@ -100,11 +99,10 @@ public class csBookFilehandle : MonoBehaviour
         if (dtresult != null && dtresult.Rows.Count > 0)
         {
             GameGlobals.Dtmembers = dtresult;
-            csBookFilehandle cBf = new csBookFilehandle();
             string xccpath = string.Format("{0}/mems-{1}.qxcc", GameGlobals.RootPath, GameGlobals.SchooTopID);
             StringWriter SW = new StringWriter();
             dtresult.WriteXml(SW);
-            cBf.EncryptFile(SW.ToString(), xccpath, "CHANGEME");
+            EncryptFile(SW.ToString(), xccpath, "CHANGEME");
             LoadDTmembers();
         }
         else
@@ -241,7 +239,7 @@ public class csBookFilehandle : MonoBehaviour
     public DataTable ReadXmlToDT(string xmltext)
     {
         StringReader StrStream = new StringReader(xmltext);
-        DataTable xmldt = new DataTable();
+        DataTable xmldt;
         DataSet ds = new DataSet();
         //Read the data into the dataset
         XmlTextReader xmlReader = new XmlTextReader(StrStream);
@@ -317,7 +315,6 @@ public class csBookFilehandle : MonoBehaviour
     }
     public DataTable GetBookDataToDt(double getBookcode)
     {
-        DataTable OutputDt = new DataTable();
         string xccpath = string.Format("{0}/{1}.qxcc", GameGlobals.RootPath, getBookcode.ToString());
         if (File.Exists(xccpath))
         {

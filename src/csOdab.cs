@@ -155,8 +155,6 @@ public class csOdab : MonoBehaviour
         sourcefile = string.Format("{0}/{1}-{2}.odinf", Gb.RootPath, BookCode, Gb.mem_id);
 
         nmms.Save(sourcefile, Dt_OdabAll);                 //식별자 만들어 보관
-
-        nmms = null;
     }
 
     public void ServerSaveOdab(double BookCode , ref DataTable odabdt )
@@ -324,15 +322,13 @@ public class csOdab : MonoBehaviour
         }
 
         string whrstr = "";
-        DataRow odabdr;
 
         int wrchk = 0;
         string wrchkstr = " or ";
 
         DataRow[] ndrselect = Dt_OdabAll.Select("odabcnt >= 0");
-        foreach (DataRow odabdr_LoopVariable in ndrselect)
+        foreach (DataRow odabdr in ndrselect)
         {
-            odabdr = odabdr_LoopVariable;
             if (wrchk == 0)
                 whrstr = whrstr + "idx = " + DbNT(odabdr["Qidx"], "");
             else

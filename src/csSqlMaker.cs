@@ -88,7 +88,7 @@ public class csSqlMaker : MonoBehaviour
 
         ndata.Columnvalue = NewValue;
         ndata.ColumnName = ColumnName;
-        ItemData tdata = new ItemData();
+        ItemData tdata;
         for (int k = AList.Count - 1; k >= 0; k += -1)
         {
             tdata = (ItemData)AList[k];
@@ -102,7 +102,7 @@ public class csSqlMaker : MonoBehaviour
 
     public void RemoveItem(string ColumnName)
     {
-        ItemData tdata = new ItemData();
+        ItemData tdata;
         for (int k = AList.Count - 1; k >= 0; k += -1)
         {
             tdata = (ItemData)AList[k];
@@ -137,7 +137,7 @@ public class csSqlMaker : MonoBehaviour
 
         string fldstr = "";
         string valuestr = "";
-        ItemData tdata = new ItemData();
+        ItemData tdata;
         for (int k = 0; k <= AList.Count - 1; k++)
         {
             tdata = (ItemData)AList[k];
@@ -172,7 +172,7 @@ public class csSqlMaker : MonoBehaviour
         if (AList.Count == 0)
             return "";
 
-        ItemData tdata = new ItemData();
+        ItemData tdata;
         string valuestr = "";
         for (int k = 0; k <= AList.Count - 1; k++)
         {

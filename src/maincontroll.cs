@@ -626,8 +626,7 @@ public class maincontroll : MonoBehaviour {
 
     int GetSclassMemCnt(string SClassName)
     {
-       DataRow[] dtr = new DataRow[0];
-        dtr = GameGlobals.Dtmembers.Select(string.Format("SClass = '{0}'", SClassName.Replace("'", "''")));
+       DataRow[] dtr = GameGlobals.Dtmembers.Select(string.Format("SClass = '{0}'", SClassName.Replace("'", "''")));
 
         if (dtr == null) return 0;
 
@@ -943,7 +942,7 @@ public class maincontroll : MonoBehaviour {
         {
             GameObject.Destroy(child.gameObject);
         }
-        DataRow[] dtr = new DataRow[0];
+        DataRow[] dtr;
         Sprite targetsp;
 
         GameGlobals.pre_books_idx = targettype;
