@@ -46,7 +46,7 @@ public class csnavertts : MonoBehaviour
 
         WWWForm form = new WWWForm();
         form.AddField("speaker", nspeaker);
-        form.AddField("speed", 0);
+        form.AddField("speed", (int)speed);
         form.AddField("text", ttssourcetext);
 
         //speaker: 음성 합성에 사용할 성우, 현재 지원하는 성우는 음성 합성에서 제공하는 음성합성 API가 지원하는 성우를 참고
