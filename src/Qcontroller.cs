@@ -150,16 +150,16 @@ public class Qcontroller : MonoBehaviour
         string tempstr;
         for (int i = 0; i < AllQuestionTable.Rows.Count; i++)
         {
-            DataRow aa = AllQuestionTable.Rows[i];
-            tempstr = aa["img"].ToString();
+            DataRow dtr = AllQuestionTable.Rows[i];
+            tempstr = dtr["img"].ToString();
             if (tempstr.Contains("\\"))
             {
-                aa["img"] = tempstr.Split('\\')[tempstr.Split('\\').Length - 1];
+                dtr["img"] = tempstr.Split('\\')[tempstr.Split('\\').Length - 1];
             }
-            tempstr = aa["snd"].ToString();
+            tempstr = dtr["snd"].ToString();
             if (tempstr.Contains("\\"))
             {
-                aa["snd"] = tempstr.Split('\\')[tempstr.Split('\\').Length - 1];
+                dtr["snd"] = tempstr.Split('\\')[tempstr.Split('\\').Length - 1];
 
             }
         }
@@ -426,55 +426,55 @@ public class Qcontroller : MonoBehaviour
         FlipAllCard(false);
 
 
-        DataRow aa = AllQuestionTable.Rows[QuestionIndex];
-        CurrentQuestion = aa["Que"].ToString();
-        m_nowAns = aa["Ans"].ToString().Trim();
+        DataRow dtr = AllQuestionTable.Rows[QuestionIndex];
+        CurrentQuestion = dtr["Que"].ToString();
+        m_nowAns = dtr["Ans"].ToString().Trim();
 
-        switch (Convert.ToInt16(aa["Qtype"]))
+        switch (Convert.ToInt16(dtr["Qtype"]))
         {
             case 0:
-                WordHandler.showq(ref aa);
+                WordHandler.showq(ref dtr);
                 break;
             case 1:
-                SentenceHandler.showq(ref aa);
+                SentenceHandler.showq(ref dtr);
                 break;
             case 2:
-                ObjectHandler.showq(ref aa);
+                ObjectHandler.showq(ref dtr);
                 break;
             case 3:
-                ObjectHandler.showq(ref aa);
+                ObjectHandler.showq(ref dtr);
                 break;
             case 4:
-                DictionaryHandler.showq(ref aa);
+                DictionaryHandler.showq(ref dtr);
                 break;
             default:
                 if (!objinput.activeSelf) objinput.SetActive(true);
 
-                string i = aa["vdo"].ToString();
-                if (i == null)
+                string vdo = dtr["vdo"].ToString();
+                if (vdo == null)
                 {
-                    i = "";
+                    vdo = "";
                 }
 
-                if (i.Contains("mp4"))
+                if (vdo.Contains("mp4"))
                 {
-                    GiFView(i);
+                    GiFView(vdo);
                 }
 
-                img_load(QuestionImage, GameGlobals.bookmediaPath + "/" + aa["img"].ToString());
+                img_load(QuestionImage, GameGlobals.bookmediaPath + "/" + dtr["img"].ToString());
     
-                PlaySnd(GameGlobals.bookmediaPath + "/" + aa["snd"].ToString());
+                PlaySnd(GameGlobals.bookmediaPath + "/" + dtr["snd"].ToString());
 
-                if (aa["isChecked"].ToString().Equals("1"))
+                if (dtr["isChecked"].ToString().Equals("1"))
                 {
                     FlipAllCard(true);
                     Qplaying = false;
                     AnswerTimer.StopTimer();
 
                     csAndroidKeyInput mycki = cakr.dicuser[GameGlobals.mem_id];
-                    mycki.tbstuinput.text = aa["SAns"].ToString();
+                    mycki.tbstuinput.text = dtr["SAns"].ToString();
                     
-                    if (aa["O"].ToString().Equals("1"))
+                    if (dtr["O"].ToString().Equals("1"))
                     {
                         CorrectImage.SetActive(true);
                         mycki.setstate(1);
@@ -485,7 +485,7 @@ public class Qcontroller : MonoBehaviour
                         mycki.setstate(2);
                     }
 
-                    TvQmain.text = CurrentQuestion + "\r\n" + aa["Ans"].ToString() + "\r\n" + aa["QExplain"].ToString() + "\r\n\r\n 제출 : " + aa["SAns"].ToString();
+                    TvQmain.text = CurrentQuestion + "\r\n" + dtr["Ans"].ToString() + "\r\n" + dtr["QExplain"].ToString() + "\r\n\r\n 제출 : " + dtr["SAns"].ToString();
                     GetAllSans();
                 }
                 else
@@ -514,7 +514,7 @@ public class Qcontroller : MonoBehaviour
         }
 
         ScoreText.text = string.Format("{0}/{1}({2}%) {3}pt", GameGlobals.jumsu.ToString(), GameGlobals.playQcnt, GameGlobals.per.ToString(), GameGlobals.mem_Point_temp + getpt_record);
-        DataRow aa = AllQuestionTable.Rows[QuestionIndex];
+        DataRow dtr = AllQuestionTable.Rows[QuestionIndex];
         tbstatus.text = (QuestionIndex + 1) + "/" + AllQuestionTable.Rows.Count + "(남은문제:" + RemainCnt + ")";
         if (AllQuestionTable.Rows.Count > 0)
         {
@@ -597,20 +597,20 @@ public class Qcontroller : MonoBehaviour
         FlipAllCard(true);
 
 
-        DataRow aa = AllQuestionTable.Rows[QuestionIndex];
+        DataRow dtr = AllQuestionTable.Rows[QuestionIndex];
 
-        switch (Convert.ToInt16(aa["Qtype"]))
+        switch (Convert.ToInt16(dtr["Qtype"]))
         {
             case 1:
-                SentenceHandler.checkq(ref aa, ref StuAns);
+                SentenceHandler.checkq(ref dtr, ref StuAns);
                 break;
             case 4:
-                DictionaryHandler.checkq(ref aa, ref StuAns);
+                DictionaryHandler.checkq(ref dtr, ref StuAns);
                 break;
             default:
-                if (Convert.ToInt16(aa["Qtype"]) == 0)
+                if (Convert.ToInt16(dtr["Qtype"]) == 0)
                 {
-                    WordHandler.Check(ref aa);
+                    WordHandler.Check(ref dtr);
                 }
                 if ((QuestionIndex + 1 != AllQuestionTable.Rows.Count))
                 {
@@ -622,31 +622,31 @@ public class Qcontroller : MonoBehaviour
                 RemainCnt--;
                 if (stepidx >= 1)
                 {
-                    TvQmain.text += "\r\n" + aa["Que"].ToString() + "\r\n" + aa["QExplain"].ToString();
+                    TvQmain.text += "\r\n" + dtr["Que"].ToString() + "\r\n" + dtr["QExplain"].ToString();
 
                 }
                 else
                 {
-                    TvQmain.text += "\r\n" + aa["Ans"].ToString() + "\r\n" + aa["QExplain"].ToString();
+                    TvQmain.text += "\r\n" + dtr["Ans"].ToString() + "\r\n" + dtr["QExplain"].ToString();
 
                 }
                 GetAllSans();
                 TvQmain.rectTransform.sizeDelta = new Vector2(900, TvQmain.preferredHeight);
-                if (Convert.ToInt16(aa["Qtype"]) != 1)
+                if (Convert.ToInt16(dtr["Qtype"]) != 1)
                 {
-                    aa["isChecked"] = "1";
+                    dtr["isChecked"] = "1";
                 }
 
-                aa["SAns"] = StuAns;
+                dtr["SAns"] = StuAns;
                 // 여기서 정답인지 오답인지 판단해야 한다. 
                 if (m_nowAns.Equals(StuAns) && !StuAns.Trim().Equals(""))
                 {
                     Explode2();
                     GameGlobals.jumsu++;
                     GameGlobals.mem_Point_temp += 10;
-                    aa["O"] = "1";
+                    dtr["O"] = "1";
                     CorrectImage.SetActive(true);
-                    GameGlobals.co.Del_Odab(ref aa);
+                    GameGlobals.co.Del_Odab(ref dtr);
                     cakr.dicuser[GameGlobals.mem_id].setstate(1);
                     cakr.dicuser[GameGlobals.mem_id].getpt += 10;
                     RealtimeDb.InputSans(GameGlobals.SchooTopID, GameGlobals.SClass, GameGlobals.nbookcode, GameGlobals.nNameIndex, GameGlobals.mem_id, QuestionIndex,"O");
@@ -655,10 +655,10 @@ public class Qcontroller : MonoBehaviour
                 else
                 {
                     Explode();
-                    aa["X"] = "1";
+                    dtr["X"] = "1";
                     GameGlobals.mem_Point_temp -= 30;
                     WrongImage.SetActive(true);
-                    GameGlobals.co.Reg_Odab(ref aa);
+                    GameGlobals.co.Reg_Odab(ref dtr);
 
                     cakr.dicuser[GameGlobals.mem_id].setstate(2);
                     cakr.dicuser[GameGlobals.mem_id].getpt -= 30;
@@ -713,18 +713,18 @@ public class Qcontroller : MonoBehaviour
         Sort_ResultChapter(LsSortPoint);
     }
 
-    string Sort_ResultChapter(List<csAndroidKeyInput> aa)
+    string Sort_ResultChapter(List<csAndroidKeyInput> keyinputs)
     {
-        aa.Sort((A, B) => (B.getpt + (B.getpt_record)).CompareTo((A.getpt + (A.getpt_record))));
+        keyinputs.Sort((A, B) => (B.getpt + (B.getpt_record)).CompareTo((A.getpt + (A.getpt_record))));
 
         string strout = "";
-        for (int i = 0; i < aa.Count; i++)
+        for (int i = 0; i < keyinputs.Count; i++)
         {
-            aa[i].gameObject.transform.SetSiblingIndex(i);
-            if (GameGlobals.mem_id.Equals(aa[i].mem_id))
+            keyinputs[i].gameObject.transform.SetSiblingIndex(i);
+            if (GameGlobals.mem_id.Equals(keyinputs[i].mem_id))
             {
                 myRank = i + 1;
-                Debug.Log("나의 순위 " + aa[i].mem_id + ": " + myRank);
+                Debug.Log("나의 순위 " + keyinputs[i].mem_id + ": " + myRank);
             }
         }
         return strout;
@@ -754,10 +754,10 @@ public class Qcontroller : MonoBehaviour
 
     public void img_load(Image imgcontrol, string imgpath)
     {
-        Sprite aa = img_Getsprite(imgpath);
-        imgcontrol.sprite = aa;
+        Sprite sp = img_Getsprite(imgpath);
+        imgcontrol.sprite = sp;
 
-        if (aa != null)
+        if (sp != null)
         {
             imgcontrol.gameObject.SetActive(true);
         }
@@ -915,8 +915,8 @@ public class Qcontroller : MonoBehaviour
         StartCoroutine(RealtimeDb.ReadSClassChaper(GameGlobals.SchooTopID, GameGlobals.SClass, GameGlobals.nbookcode, GameGlobals.nNameIndex, (DataSnapshot outsnap) =>
         {
             string tempstr;
-            string ooidx = "";
-            if (AllQuestionTable != null) ooidx = AllQuestionTable.Rows[QuestionIndex]["Ans"].ToString();
+            string OAns = "";
+            if (AllQuestionTable != null) OAns = AllQuestionTable.Rows[QuestionIndex]["Ans"].ToString();
             int resultSS;
             bool readpt = !ptRecieved; //모든 학생의 기록 점수를 한번에 읽는다
             foreach (var snapshot in outsnap.Children)
@@ -957,7 +957,7 @@ public class Qcontroller : MonoBehaviour
                             {
                                 cakr.dicuser[snapshot.Key].setstate(2);
                             }
-                            else if (ooidx.Equals(tempstr))
+                            else if (OAns.Equals(tempstr))
                             {
                                 cakr.dicuser[snapshot.Key].setstate(1);
                             }
@@ -1135,13 +1135,13 @@ public class Qcontroller : MonoBehaviour
     {
         if (!(GameGlobals.ChapterRepeatCnt >= 3) || GameGlobals.co.dic_odab == null) return dtsource;
 
-        DataRow aa;
+        DataRow dtr;
 
         for (int i = dtsource.Rows.Count - 1; i >= 0; i--)
         {
-            aa = dtsource.Rows[i];
+            dtr = dtsource.Rows[i];
      
-            if (!GameGlobals.co.dic_odab.ContainsKey(Convert.ToDouble(aa["idx"])))
+            if (!GameGlobals.co.dic_odab.ContainsKey(Convert.ToDouble(dtr["idx"])))
             {
                 dtsource.Rows.RemoveAt(i);
             }
@@ -1172,24 +1172,24 @@ public class Qcontroller : MonoBehaviour
 
         for (int i = 0; i < AllQuestionTable.Rows.Count; i++)
         {
-            DataRow aa = AllQuestionTable.Rows[i];
-            aa["Que"] = aa["Que"].ToString().Replace("<u>", "<color=green><i><b>")
+            DataRow dtr = AllQuestionTable.Rows[i];
+            dtr["Que"] = dtr["Que"].ToString().Replace("<u>", "<color=green><i><b>")
                 .Replace("</u>", "</b></i></color>");
             
-            aa["O"] = 0;
-            aa["X"] = 0;
-            aa["step"] = 0;
-            switch (Convert.ToInt16(aa["Qtype"]))
+            dtr["O"] = 0;
+            dtr["X"] = 0;
+            dtr["step"] = 0;
+            switch (Convert.ToInt16(dtr["Qtype"]))
             {
                 case 0:
                     wordon = true;
                     break;
                 case 1:
-                    SentenceHandler.makechunk(ref aa);
+                    SentenceHandler.makechunk(ref dtr);
                     senton = true;
                     break;
                 case 4:
-                    DictionaryHandler.makechunk(ref aa);
+                    DictionaryHandler.makechunk(ref dtr);
                     dicon = true;
                     break;
             }
@@ -1209,30 +1209,30 @@ public class Qcontroller : MonoBehaviour
         {
             DataTable dtTemp = new DataView(AllQuestionTable, "Qtype = 0", "", DataViewRowState.CurrentRows).ToTable();
             //1단계
-            foreach (DataRow ddd in dtTemp.Rows)
+            foreach (DataRow dr in dtTemp.Rows)
             {
-                ddd["step"] = 1;
+                dr["step"] = 1;
             }
             importDt(ref dtTemp, ref AllQuestionTable);
 
             //2단계
-            foreach (DataRow ddd in dtTemp.Rows)
+            foreach (DataRow dr in dtTemp.Rows)
             {
-                ddd["step"] = 2;
+                dr["step"] = 2;
             }
             importDt(ref dtTemp, ref AllQuestionTable);
 
             //3단계
-            foreach (DataRow ddd in dtTemp.Rows)
+            foreach (DataRow dr in dtTemp.Rows)
             {
-                ddd["step"] = 3;
+                dr["step"] = 3;
             }
             importDt(ref dtTemp, ref AllQuestionTable);
 
             //4단계
-            foreach (DataRow ddd in dtTemp.Rows)
+            foreach (DataRow dr in dtTemp.Rows)
             {
-                ddd["step"] = 4;
+                dr["step"] = 4;
             }
             importDt(ref dtTemp, ref AllQuestionTable);
 

@@ -178,7 +178,7 @@ public class csBookFilehandle : MonoBehaviour
         fsEncrypted.Close();
     }
     //내부에서 다른곳에서 전달된 다른 스트림 문자를 디코딩 
-    public string DecryptString_FromString(string DecryptedString, string sKey)
+    public string DecryptString_FromString(string EncryptedString, string sKey)
     {
         DESCryptoServiceProvider DES = new DESCryptoServiceProvider();
 
@@ -186,7 +186,7 @@ public class csBookFilehandle : MonoBehaviour
 
         DES.IV = ASCIIEncoding.ASCII.GetBytes(sKey);
 
-        System.IO.Stream fsread = GenerateStreamFromString(DecryptedString);
+        System.IO.Stream fsread = GenerateStreamFromString(EncryptedString);
 
 
         ICryptoTransform desdecrypt = DES.CreateDecryptor();

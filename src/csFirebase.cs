@@ -16,9 +16,9 @@ public class csFirebase : MonoBehaviour
         FirebaseStorage storage = FirebaseStorage.DefaultInstance;
         StorageReference storage_ref = storage.GetReferenceFromUrl(buketurl);
 
-        StorageReference riversRef = storage_ref.Child(uploadpath);
+        StorageReference upload_ref = storage_ref.Child(uploadpath);
 
-        riversRef.PutFileAsync(UpLoadLocalFilePath, null,
+        upload_ref.PutFileAsync(UpLoadLocalFilePath, null,
                 new StorageProgress<UploadState>(state =>
                 {
                     Debug.Log(string.Format(
@@ -48,7 +48,7 @@ public class csFirebase : MonoBehaviour
         {
             if (!task.IsFaulted && !task.IsCanceled)
             {                                                              //금방 만들어서 1시간 3시간  시차가 발생 하는 것 이다 불편해서 수정
-                var Storage_datajson = task.Result;
+                var Storage_metadata = task.Result;
 
                 bool NewDownLoad = false;
 
@@ -56,10 +56,10 @@ public class csFirebase : MonoBehaviour
                 {
                     FileInfo LocalFileInfo = new FileInfo(DownLocalFilePath);
                     Debug.Log("로컬시간 :" + LocalFileInfo.LastWriteTime);
-                    Debug.Log("서버시간 :" + Storage_datajson.CreationTimeMillis.ToLocalTime());
+                    Debug.Log("서버시간 :" + Storage_metadata.CreationTimeMillis.ToLocalTime());
 
                     //서버 등록시간이 로컬 파일 사간보다 시간이 작으면 같은 파일이므로 시간이 크다면 새로운 버전으로 가정 하자.
-                    if (Storage_datajson.UpdatedTimeMillis.AddMinutes(-3) <= LocalFileInfo.LastWriteTime.ToUniversalTime())
+                    if (Storage_metadata.UpdatedTimeMillis.AddMinutes(-3) <= LocalFileInfo.LastWriteTime.ToUniversalTime())
                     {
                         Debug.Log("같으니 받을 필요 없다.");
                     }

@@ -417,10 +417,10 @@ public class maincontroll : MonoBehaviour {
         if (!GameGlobals.logined) return;
         postRecordset pbs = new postRecordset(clsall.enum_Serveriplist.mssql, "imtmssql");
         string sql = string.Format("SELECT * FROM SPlan Where SchoolID = '{0}' ORDER BY ID DESC;", SqlText(mem_id));
-        StartCoroutine(pbs.OpenSql(sql, result));
+        StartCoroutine(pbs.OpenSql(sql, result_splan));
 
     }
-    private void result(System.Data.DataTable dtresult)
+    private void result_splan(System.Data.DataTable dtresult)
     {
         if (dtresult != null && dtresult.Rows.Count > 0)
         {
@@ -685,9 +685,9 @@ public class maincontroll : MonoBehaviour {
 
     }
 
-    private string Sort_ResultChapter(List<linedata> aa)
+    private string Sort_ResultChapter(List<linedata> lines)
     {
-        aa.Sort((A, B) => {
+        lines.Sort((A, B) => {
             if (A.getpt > B.getpt) {
                 // A가 더 크기 때문에 내림차순 자리 바꾸기
                 return -1;
@@ -699,9 +699,9 @@ public class maincontroll : MonoBehaviour {
             return 0;
         });
         string rstring = "";
-        for(int i =0; i< aa.Count; i++)
+        for(int i =0; i< lines.Count; i++)
         {
-            rstring = rstring+"\n"+(i+1).ToString()+"위 "+ aa[i].viewtext;
+            rstring = rstring+"\n"+(i+1).ToString()+"위 "+ lines[i].viewtext;
         }
         return rstring;
     }
@@ -852,7 +852,7 @@ public class maincontroll : MonoBehaviour {
         if (!GameGlobals.logined) return;
         postRecordset pbs = new postRecordset(clsall.enum_Serveriplist.mssql, "imtmssql");
         string sql = string.Format("SELECT * FROM SPlan Where SchoolID = '{0}' ORDER BY ID DESC;", SqlText(mem_id));
-        StartCoroutine(pbs.OpenSql(sql, result));
+        StartCoroutine(pbs.OpenSql(sql, result_splan));
 
     }
     private void result_Save(System.Data.DataTable dtresult)

@@ -36,13 +36,13 @@ public class qword : MonoBehaviour
         {
             nqc.objinput.SetActive(false);
         }
-        int aa = 9999;
+        int wrongidx = 9999;
         DataRow dr2 = dtr;
         scrcard q_qcheck = nqc.m_card1;
         scrcard q_qcheck2 = nqc.m_card2;
         if (!dtr["Que"].ToString().Contains("{!!"))
         {
-            aa = nqc.QuestionIndex;
+            wrongidx = nqc.QuestionIndex;
 
             // 次の問題を作る
             int iset;
@@ -52,18 +52,18 @@ public class qword : MonoBehaviour
             while (nqc.AllQuestionTable.Rows.Count / 5 > 1)
             {
                 // Get a random number from 1-n
-                aa = UnityEngine.Random.Range(1, nqc.AllQuestionTable.Rows.Count / 5 + 1);
+                wrongidx = UnityEngine.Random.Range(1, nqc.AllQuestionTable.Rows.Count / 5 + 1);
                 // Maps 1..n onto this step's block, e.g. 50 rows, n = 10, stepidx 2 gives 20..29.
-                aa += nqc.stepidx * (nqc.AllQuestionTable.Rows.Count / 5) - 1;
-                if (aa != nqc.QuestionIndex)
+                wrongidx += nqc.stepidx * (nqc.AllQuestionTable.Rows.Count / 5) - 1;
+                if (wrongidx != nqc.QuestionIndex)
                 {
                     //if qeq not equal to the current qeq, break and expose that card
                     break;
                 }
             }
-            // With a one-row block aa stays QuestionIndex, so the wrong card comes from the
+            // With a one-row block wrongidx stays QuestionIndex, so the wrong card comes from the
             // current row and its text becomes "???".
-            if (nqc.AllQuestionTable.Rows.Count <= 1) aa = 9999; else dr2 = nqc.AllQuestionTable.Rows[aa];
+            if (nqc.AllQuestionTable.Rows.Count <= 1) wrongidx = 9999; else dr2 = nqc.AllQuestionTable.Rows[wrongidx];
 
             // iset is 1 or 2; m_nowAns "1" means card1 is the right card, "2" means card2.
             iset = UnityEngine.Random.Range(1, 3);
@@ -80,10 +80,10 @@ public class qword : MonoBehaviour
                 q_qcheck2 = nqc.m_card2;
             }
 
-            string ssnd, ss2, ss3;
-            Sprite tt;
+            string svdo, ss2, ss3;
+            Sprite sp;
             // The wrong card gets its own image only when it comes from a different row.
-            if (nqc.QuestionIndex != aa)
+            if (nqc.QuestionIndex != wrongidx)
             {
                 //화면의 카드1,2를 세팅하는 부분 qword 에서 해줌
                 if (dr2 != null)
@@ -92,10 +92,10 @@ public class qword : MonoBehaviour
                     nqc.img_load(q_qcheck2.Backimg, tps);
                 }
             }
-            tt = nqc.img_Getsprite(GameGlobals.bookmediaPath + "/" + dtr["img"].ToString());
-            nqc.img_Set(nqc.QuestionImage, tt);
+            sp = nqc.img_Getsprite(GameGlobals.bookmediaPath + "/" + dtr["img"].ToString());
+            nqc.img_Set(nqc.QuestionImage, sp);
             // The right card's back shows the same image as the question.
-            nqc.img_Set(q_qcheck.Backimg, tt); //同じimageを置きます        
+            nqc.img_Set(q_qcheck.Backimg, sp); //同じimageを置きます        
             switch (nqc.stepidx)
             {
                 case 0:
@@ -112,11 +112,11 @@ public class qword : MonoBehaviour
                     ss3 = dr2["Que"].ToString().Trim();
                     q_qcheck.BackText.text = ss2;
                     q_qcheck2.BackText.text = ss3;
-                    ssnd = dtr["vdo"].ToString(); ;
-                    if (ssnd == null) ssnd = "";
-                    if (ssnd.Contains("mp4"))
+                    svdo = dtr["vdo"].ToString();
+                    if (svdo == null) svdo = "";
+                    if (svdo.Contains("mp4"))
                     {
-                        nqc.GiFView(ssnd);
+                        nqc.GiFView(svdo);
                         nqc.imgmain.SetActive(false);
                     }
                     else
@@ -193,13 +193,13 @@ public class qword : MonoBehaviour
                     ss3 = dr2["Ans"].ToString().Trim();
                     q_qcheck.BackText.text = ss2;
                     q_qcheck2.BackText.text = ss3;
-                    ssnd = dtr["vdo"].ToString(); ;
-                    if (ssnd == null) ssnd = "";
-                    if (ssnd.Contains("mp4"))
+                    svdo = dtr["vdo"].ToString();
+                    if (svdo == null) svdo = "";
+                    if (svdo.Contains("mp4"))
                     {
-                        nqc.GiFView(ssnd);
+                        nqc.GiFView(svdo);
                     }
-                    if (ssnd.Equals("") == false)
+                    if (svdo.Equals("") == false)
                     {
                         nqc.imgmain.SetActive(false);
                     }
@@ -220,18 +220,18 @@ public class qword : MonoBehaviour
 
             nqc.Qplaying = false;
             nqc.AnswerTimer.StopTimer();
-            csAndroidKeyInput fff = nqc.cakr.dicuser[GameGlobals.mem_id];
-            fff.tbstuinput.text = dtr["SAns"].ToString();
+            csAndroidKeyInput cak = nqc.cakr.dicuser[GameGlobals.mem_id];
+            cak.tbstuinput.text = dtr["SAns"].ToString();
 
             if (dtr["O"].ToString().Equals("1"))
             {
                 nqc.CorrectImage.SetActive(true);
-                fff.setstate(1);
+                cak.setstate(1);
             }
             else
             {
                 nqc.WrongImage.SetActive(true);
-                fff.setstate(2);
+                cak.setstate(2);
             }
 
             // The reveal shows the side not used as the prompt: Que for steps 1 to 4, Ans for step
